@@ -1,0 +1,26 @@
+using Torralia.IO.Scripting.ASS;
+
+namespace Torralia.IO.Scripting
+{
+	/// <summary>
+	/// Helper class for Torralia.
+	/// </summary>
+	public static class General
+	{
+		///<summary>Returns a string array of formats supported by torralia when saving.</summary>
+		public static string[] SupportedSaveFormats()
+        {
+            // A new array is returned on each call, so a caller changing it does not affect later
+            // calls.
+            string[] SaveFormats = new string[]{".ass" };
+            return SaveFormats;
+        }
+
+		///<summary>Returns a string array of formats supported by torralia when open.</summary>
+		public static string[] SupportedOpenFormats()
+        {
+            string[] SaveFormats = new string[] { ".ass" };
+            return SaveFormats;
+        }
+	}
+}
