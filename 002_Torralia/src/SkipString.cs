@@ -294,6 +294,38 @@ namespace Torralia {
         }
     }
     ///<summary>
+    ///SkipStringStream under its older names: items are given as start and end strings.
+    ///</summary>
+    public class SkipString : SkipStringStream {
+        public SkipString(string Start, string End) : base(new SkipItem(Start, End)) {
+        }
+        public SkipString(string Start, string End, Int32 Rank) : base(new SkipItem(Start, End, Rank)) {
+        }
+        public SkipString(string Start, string End, Int32 Rank, bool IgnoreMaxMin) : base(new SkipItem(Start, End, Rank, IgnoreMaxMin)) {
+        }
+        ///<summary>
+        ///Gets how deep the current position is nested in open regions.
+        ///</summary>
+        public Int32 SkipLevel {
+            get { return Length; }
+        }
+        public void Add(string Start, string End) {
+            AddSkipItem(new SkipItem(Start, End));
+        }
+        public void Add(string Start, string End, Int32 Rank) {
+            AddSkipItem(new SkipItem(Start, End, Rank));
+        }
+        public void Add(string Start, string End, Int32 Rank, bool IgnoreMaxMin) {
+            AddSkipItem(new SkipItem(Start, End, Rank, IgnoreMaxMin));
+        }
+        public void AddIgnore(string IgnoreString) {
+            AddIgnoreString(IgnoreString);
+        }
+        public bool CheckSkip(string s, Int32 index) {
+            return Skip(s, index);
+        }
+    }
+    ///<summary>
     ///Represents a SkipItem for use inside SkipStringStream.
     ///</summary>
     public class SkipItem {

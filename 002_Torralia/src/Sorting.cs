@@ -467,8 +467,8 @@ namespace Torralia
                     // bubble the current sorting number one step ahead on the scale.
                     for (int j = 1; j <= i; j++)
                     {
-                        // Neighbours are swapped only when CompareTo returns exactly 1.
-                        if (((System.IComparable)a[j - 1]).CompareTo(a[j]) == 1)
+                        // Neighbours are swapped only when CompareTo returns more than zero.
+                        if (((System.IComparable)a[j - 1]).CompareTo(a[j]) > 0)
                         {
                             Sorting.Swap<T>(ref a[j - 1], ref a[j]);
                         }
@@ -483,7 +483,7 @@ namespace Torralia
                     // bubble the current sorting number one step ahead on the scale.
                     for (int j = 1; j <= i; j++)
                     {
-                        if (((System.IComparable<T>)a[j - 1]).CompareTo(a[j]) == 1)
+                        if (((System.IComparable<T>)a[j - 1]).CompareTo(a[j]) > 0)
                         {
                             Sorting.Swap<T>(ref a[j - 1], ref a[j]);
                         }
@@ -506,9 +506,9 @@ namespace Torralia
                 // bubble the current sorting number one step ahead on the scale.
                 for (int j = 1; j <= i; j++)
                 {
-                    // A swap happens only when Compare returns exactly 1, so equal neighbours keep
+                    // A swap happens only when Compare is above zero, so equal neighbours keep
                     // their order.
-                    if (Comparer.Compare(a[j - 1], a[j]) == 1)
+                    if (Comparer.Compare(a[j - 1], a[j]) > 0)
                     {
                         Sorting.Swap<T>(ref a[j - 1], ref a[j]);
                     }
@@ -532,7 +532,7 @@ namespace Torralia
                     int j;
 
                     // cycle through the array in opposite order 
-                    for (j = i; (0 < j) && ((System.IComparable)a[j - 1]).CompareTo(Key) == 1; j--)
+                    for (j = i; (0 < j) && ((System.IComparable)a[j - 1]).CompareTo(Key) > 0; j--)
                     {
                         a[j] = a[j - 1];
                     }
@@ -550,7 +550,7 @@ namespace Torralia
                     int j;
 
                     // cycle through the array in opposite order 
-                    for (j = i; (0 < j) && ((System.IComparable<T>)a[j - 1]).CompareTo(Key) == 1; j--)
+                    for (j = i; (0 < j) && ((System.IComparable<T>)a[j - 1]).CompareTo(Key) > 0; j--)
                     {
                         a[j] = a[j - 1];
                     }
@@ -573,7 +573,7 @@ namespace Torralia
                 int j;
 
                 // cycle through the array in opposite order 
-                for (j = i; (0 < j) && Comparer.Compare(a[j - 1], Key) == 1; j--)
+                for (j = i; (0 < j) && Comparer.Compare(a[j - 1], Key) > 0; j--)
                 {
                     a[j] = a[j - 1];
                 }
@@ -928,9 +928,9 @@ namespace Torralia
                     int LowestValue = i;
                     for (int j = i + 1; j <= a.GetUpperBound(0); j++)
                     {
-                        // A new lowest item is recorded only when CompareTo returns exactly -1.
+                        // A new lowest item is recorded only when CompareTo returns less than zero.
                         // Ties keep the earlier index.
-                        if (((System.IComparable)a[j]).CompareTo(a[LowestValue]) == -1)
+                        if (((System.IComparable)a[j]).CompareTo(a[LowestValue]) < 0)
                         {
                             LowestValue = j;
                         }
@@ -949,7 +949,7 @@ namespace Torralia
                     int LowestValue = i;
                     for (int j = i + 1; j <= a.GetUpperBound(0); j++)
                     {
-                        if (((System.IComparable<T>)a[j]).CompareTo(a[LowestValue]) == -1)
+                        if (((System.IComparable<T>)a[j]).CompareTo(a[LowestValue]) < 0)
                         {
                             LowestValue = j;
                         }
@@ -976,9 +976,9 @@ namespace Torralia
                 for (int j = i + 1; j <= a.GetUpperBound(0); j++)
                 {
 
-                    // Only a result of exactly -1 replaces the current lowest. With duplicates,
+                    // Only a result below zero replaces the current lowest. With duplicates,
                     // the first one found is the one swapped forward.
-                    if (Comparer.Compare(a[j], a[LowestValue]) == -1)
+                    if (Comparer.Compare(a[j], a[LowestValue]) < 0)
                     {
                         LowestValue = j;
                     }

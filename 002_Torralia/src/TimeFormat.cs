@@ -19,7 +19,11 @@ namespace Torralia
 			///<summary>Formats the time string with two digits, timing units are by centiseconds (100 per second).</summary>
             TwoDigits = 0,
 			///<summary>Formats the time string with three digits, timing units are by milliseconds (1000 per second).</summary>
-			ThreeDigits = 1
+			ThreeDigits = 1,
+			///<summary>The name ScriptTime uses for TwoDigits.</summary>
+			Two_Digits = TwoDigits,
+			///<summary>The name ScriptTime uses for ThreeDigits.</summary>
+			Three_Digits = ThreeDigits
 		};
 
 		///<summary>Initializes the TimeFormat by the string.</summary>
@@ -52,7 +56,7 @@ namespace Torralia
 		///<param name="Precision">TimePrecision. The number of digits to use to store/omit the milliseconds.</param>
 		public TimeFormat(int Time, TimePrecision Precision)
 		{
-			vTime = FormatTime(Time);
+			vTime = FormatTime(Time, Precision);
 			vPrecision = Precision;
 		}
 
@@ -147,7 +151,7 @@ namespace Torralia
 				Read = CalcTotal;
 			}
 			else if (Read < 0)
-				return "0:00:00.00";
+				return Precision == TimePrecision.ThreeDigits ? "0:00:00.000" : "0:00:00.00";
 			
 			if (Seconds >= 60)
 			{

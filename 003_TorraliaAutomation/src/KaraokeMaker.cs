@@ -3,7 +3,6 @@ using System.Threading;
 using Torralia.IO.Scripting;
 using Torralia.IO.Scripting.ASS;
 using KaraokeLine = Torralia.IO.Scripting.ASS.Karaoke.KaraokeLine;
-using Torralia.Windows.Forms;
 
 namespace Torralia.Automation
 {
@@ -76,6 +75,7 @@ namespace Torralia.Automation
             private string vStartValue;
             private int vAutoRefresh;
             private string vCValue;
+            private bool vRefreshing;
             public Variable(string[] Fields)
             {
                 vName = Fields[0];
@@ -121,9 +121,16 @@ namespace Torralia.Automation
             public void Reset() { vCValue = StartValue; }
             /// <summary>
             /// ReadTags runs in the context of whatever line and syllable is current, so the
-            /// refreshed value depends on when this is called.
+            /// refreshed value depends on when this is called. A read of the variable inside its
+            /// own template gives the current value and does not refresh it again.
             /// </summary>
-            public void RefreshValue() { vCValue = ReadTags(vTemplate); }
+            public void RefreshValue()
+            {
+                if (vRefreshing) return;
+                vRefreshing = true;
+                try { vCValue = ReadTags(vTemplate); }
+                finally { vRefreshing = false; }
+            }
         }
 
         /// <summary>
@@ -164,9 +171,9 @@ namespace Torralia.Automation
                     int i = index - vValue.Length;
                     PArray.ResizeArrayTo(ref vValue, index + 1);
                     for (int j = vValue.GetUpperBound(0) - i; j <= vValue.GetUpperBound(0); j++) vValue[j] = "%NULL%";
-                    if (vValue[index] == "%NULL%")
-                        vValue[index] = ReadTags(vTemplate);
                 }
+                if (vValue[index] == "%NULL%")
+                    vValue[index] = ReadTags(vTemplate);
                 return vValue[index];
             }
             public void SetValue(string s, int index)
@@ -267,7 +274,7 @@ namespace Torralia.Automation
         /// Stores a copy that keeps only dialogue lines, so later edits to the caller's script do
         /// not affect a run, and comments or other line types are never processed.
         /// </summary>
-        public static Script Timings { set { vOldScript = (Script)value.Clone(); vOldScript.Events.RemoveEventsOfAllButOneType(LineType.Dialog); } }
+        public static Script Timings { set { vOldScript = (Script)value.Clone(); vOldScript.Events.RemoveEventsOfAllButType(EventType.Dialogue); } }
         public static Script KM3Karaoke { get { return vNewScript; } }
         public static SetValue SetProgressMax { set { vSetProgressMax = value; } }
         public static SetValue SetProgressValue { set { vSetProgressValue = value; } }
@@ -776,11 +783,11 @@ namespace Torralia.Automation
                     int x;
                     // Event times must come out as whole integers. The default "[start]" and
                     // "[end]" return the source line's times.
-                    if (!int.TryParse(ReadTags(vEvents[Index].Start), out x)) throw new km3Exception(vEvents[Index].Name, vEvents[Index].Start, "ProcessEvent(int Index, string Method)", Errors.ImplicitStringToInteger);
-                    cEvent.Start = TimeFormat.FormatTime(x);
+                    if (!int.TryParse(ReadTags(vEvents[Index].Start), out x)) throw new km3Exception(vEvents[Index].Name, vEvents[Index].Start, "ProcessEventTemplate(int Index, string Method)", Errors.ImplicitStringToInteger);
+                    cEvent.StartTime.Time = TimeFormat.FormatTime(x);
                     int y;
-                    if (!int.TryParse(ReadTags(vEvents[Index].End), out y)) throw new km3Exception(vEvents[Index].Name, vEvents[Index].End, "ProcessEvent(int Index, string Method)", Errors.ImplicitStringToInteger);
-                    cEvent.End = TimeFormat.FormatTime(y);
+                    if (!int.TryParse(ReadTags(vEvents[Index].End), out y)) throw new km3Exception(vEvents[Index].Name, vEvents[Index].End, "ProcessEventTemplate(int Index, string Method)", Errors.ImplicitStringToInteger);
+                    cEvent.EndTime.Time = TimeFormat.FormatTime(y);
                     if (vEvents[Index].Style != "[d]") cEvent.Style = vEvents[Index].Style;
                     if (vEvents[Index].Template != "[s]")
                     {
@@ -797,7 +804,7 @@ namespace Torralia.Automation
                                 cKaraLine = new KaraokeLine(vOldScript.Events[cLine].Dialogue.AutoKaraTime(KaraokeDivideMode.CharacterNoSpace), true);
                             else if (tt[1] == "2" || tt[1].RemoveSurroundingString("\"").ToLower().RemoveWhiteSpace() == "word")
                                 cKaraLine = new KaraokeLine(vOldScript.Events[cLine].Dialogue.AutoKaraTime(KaraokeDivideMode.Word), true);
-                            else throw new km3Exception(vEvents[Index].Name, tt[1], "ProcessTemplate(int EventIndex, string Name)", Errors.InvalidDivideMode);
+                            else throw new km3Exception(vEvents[Index].Name, tt[1], "ProcessEventTemplate(int Index, string Method)", Errors.InvalidDivideMode);
                         }
                         else if (tt.Length == 3)
                         {
@@ -819,8 +826,8 @@ namespace Torralia.Automation
                     // event starting 300 before its source line adds 30 units of lead-in.
                     if (vEvents[Index].Flag.IsBitOn(0x1))
                     {
-                        int cst = TimeFormat.UnFormatTime(cEvent.Start) / 10;
-                        int ast = TimeFormat.UnFormatTime(vOldScript.Events[cLine].Start) / 10;
+                        int cst = TimeFormat.UnFormatTime(cEvent.StartTime.Time) / 10;
+                        int ast = TimeFormat.UnFormatTime(vOldScript.Events[cLine].StartTime.Time) / 10;
                         if (cst < ast) cKaraLine.AddLeadInTime(ast - cst);
                     }
                     // Per-event counters start at -1, so the first visible syllable or character
@@ -1098,7 +1105,7 @@ namespace Torralia.Automation
                 else return new string[] { s.Substring(0, Index).Trim(), LogicalOperators[1], s.Substring(Index + 1).Trim() };
             }
 
-            return s.SplitString(new string[] { LogicalOperators[4], LogicalOperators[5] }, Skip, TorraliaStringSplitOptions.RemoveEmptyEntires | TorraliaStringSplitOptions.DoNotRemoveWhiteSpace);
+            return s.SplitString(new string[] { LogicalOperators[4], LogicalOperators[5] }, Skip, TorraliaStringSplitOptions.RemoveEmptyEntires | TorraliaStringSplitOptions.DoNotRemoveWhiteSpace | TorraliaStringSplitOptions.IncludeSplitString);
         }
 
         /// <summary>
@@ -1114,15 +1121,16 @@ namespace Torralia.Automation
             for (int j = 0; j <= s1.GetUpperBound(0); j++)
             {
                 string[] s2 = s1[j].SplitString("&&", Skip);
-                for (int i = 0; i <= s2.GetUpperBound(0); i++)
+                int i;
+                for (i = 0; i <= s2.GetUpperBound(0); i++)
                 {
                     if (s2[i].Substring(0, 1) == "(")
                     {
                         if (CheckCondition(s2[i].SafeSubstring(1, s2[i].Length - 2)) == false)
                         {
                             // A failing term in the last "||" group returns false. A failing term
-                            // in an earlier group moves on to the next group. Reaching the end
-                            // returns true.
+                            // in an earlier group moves on to the next group. A group whose terms
+                            // all hold makes the condition true.
                             if (j == s1.GetUpperBound(0)) return false;
                             break;
                         }
@@ -1133,6 +1141,7 @@ namespace Torralia.Automation
                         break;
                     }
                 }
+                if (i > s2.GetUpperBound(0)) return true;
             }
             return true;
         }
@@ -1235,7 +1244,7 @@ namespace Torralia.Automation
                 // Level one means the scanner has just entered a "[" tag or a "<" expression. The
                 // literal text before it is flushed with quotes stripped, and j then points just
                 // past the opening bracket.
-                if (Skip.SkipLevel == 1 && (c == "[" || c == "<"))
+                if (!skip && Skip.SkipLevel == 1 && (c == "[" || c == "<"))
                 {
                     r += RemoveQuotes(Tag.Substring(j, i - j));
                     j = i + 1;
@@ -1537,7 +1546,7 @@ namespace Torralia.Automation
                 // The split keeps each operator on the end of the piece before it. For example,
                 // "2*3+4" becomes "2*", "3+", "4", which lets the loop see the operator pending
                 // after each number.
-                string[] spls = s.SplitString(new string[] { "*", "/", "+", "-" }, TorraliaStringSplitOptions.DoNotRemoveEmptyEntires);
+                string[] spls = s.SplitString(new string[] { "*", "/", "+", "-" }, TorraliaStringSplitOptions.KeepDelimiter);
                 string[] splm = new string[] { spls[0] };
                 for (int j = 1; j <= spls.GetUpperBound(0); j++)
                 {
@@ -1705,13 +1714,13 @@ namespace Torralia.Automation
                 // Style colours are returned without their first four characters. The style is
                 // looked up by the current event's style name, which an event's style= field may
                 // have changed.
-                if (s.Length == 0) return vOldScript.Styles[cEvent.Style].PrimaryColour.SafeSubstring(4);
+                if (s.Length == 0) return vOldScript.Styles[cEvent.Style].PrimaryColour.ToString().SafeSubstring(4);
                 else if (s.Length == 1)
                 {
-                    if (s[0] == "0" || s[0] == "primary") return vOldScript.Styles[cEvent.Style].PrimaryColour.SafeSubstring(4);
-                    else if (s[0] == "1" || s[0] == "secondary") return vOldScript.Styles[cEvent.Style].SecondaryColour.SafeSubstring(4);
-                    else if (s[0] == "2" || s[0] == "border") return vOldScript.Styles[cEvent.Style].BorderColour.SafeSubstring(4);
-                    else if (s[0] == "3" || s[0] == "shadow") return vOldScript.Styles[cEvent.Style].ShadowColour.SafeSubstring(4);
+                    if (s[0] == "0" || s[0] == "primary") return vOldScript.Styles[cEvent.Style].PrimaryColour.ToString().SafeSubstring(4);
+                    else if (s[0] == "1" || s[0] == "secondary") return vOldScript.Styles[cEvent.Style].SecondaryColour.ToString().SafeSubstring(4);
+                    else if (s[0] == "2" || s[0] == "border") return vOldScript.Styles[cEvent.Style].BorderColour.ToString().SafeSubstring(4);
+                    else if (s[0] == "3" || s[0] == "shadow") return vOldScript.Styles[cEvent.Style].ShadowColour.ToString().SafeSubstring(4);
                     else throw new km3Exception(54, Tag, 1, "Colour(string Tag)", Errors.ArgumentOutOfRange);
                 }
                 else throw new km3Exception(54, Tag, "Colour(string Tag)", Errors.NoOverloadParams(Tags[54].Name, s.Length));
@@ -1721,13 +1730,13 @@ namespace Torralia.Automation
             {
                 string[] s = Tag.SplitString(",", aSkip, psso);
                 // Takes the two characters at offset 2 of the style colour text.
-                if (s.Length == 0) return vOldScript.Styles[cEvent.Style].PrimaryColour.SafeSubstring(2, 2);
+                if (s.Length == 0) return vOldScript.Styles[cEvent.Style].PrimaryColour.ToString().SafeSubstring(2, 2);
                 else if (s.Length == 1)
                 {
-                    if (s[0] == "0" || s[0] == "primary") return vOldScript.Styles[cEvent.Style].PrimaryColour.SafeSubstring(2, 2);
-                    else if (s[0] == "1" || s[0] == "secondary") return vOldScript.Styles[cEvent.Style].SecondaryColour.SafeSubstring(2, 2);
-                    else if (s[0] == "2" || s[0] == "border") return vOldScript.Styles[cEvent.Style].BorderColour.SafeSubstring(2, 2);
-                    else if (s[0] == "3" || s[0] == "shadow") return vOldScript.Styles[cEvent.Style].ShadowColour.SafeSubstring(2, 2);
+                    if (s[0] == "0" || s[0] == "primary") return vOldScript.Styles[cEvent.Style].PrimaryColour.ToString().SafeSubstring(2, 2);
+                    else if (s[0] == "1" || s[0] == "secondary") return vOldScript.Styles[cEvent.Style].SecondaryColour.ToString().SafeSubstring(2, 2);
+                    else if (s[0] == "2" || s[0] == "border") return vOldScript.Styles[cEvent.Style].BorderColour.ToString().SafeSubstring(2, 2);
+                    else if (s[0] == "3" || s[0] == "shadow") return vOldScript.Styles[cEvent.Style].ShadowColour.ToString().SafeSubstring(2, 2);
                     else throw new km3Exception(55, Tag, 1, "Alpha(string Tag)", Errors.ArgumentOutOfRange);
                 }
                 else throw new km3Exception(55, Tag, "Alpha(string Tag)", Errors.NoOverloadParams(Tags[55].Name, s.Length));
@@ -1911,7 +1920,7 @@ namespace Torralia.Automation
                 string[] s = Tag.SplitString(",", aSkip, psso);
                 if (s.Length == 0)
                 {
-                    return TimeFormat.UnFormatTime(vOldScript.Events[cLine].End).ToString();
+                    return TimeFormat.UnFormatTime(vOldScript.Events[cLine].EndTime.Time).ToString();
                 }
                 else throw new km3Exception(7, Tag, "End(string Tag)", Errors.NoOverloadParams(Tags[7].Name, s.Length));
             }
@@ -2221,7 +2230,7 @@ namespace Torralia.Automation
                     PArray.RemoveItem(ref vVariables, index);
                     return NewLine;
                 }
-                else throw new km3Exception(10, Tag, "Round(string Tag)", Errors.NoOverloadParams(Tags[10].Name, s.Length));
+                else throw new km3Exception(10, Tag, "For(string Tag)", Errors.NoOverloadParams(Tags[10].Name, s.Length));
             }
 
             /// <summary>
@@ -2548,7 +2557,7 @@ namespace Torralia.Automation
                 int ind;
                 if (s[0].CharAt(0) == "&")
                 {
-                    s[0] = ReadTags(s[0]);
+                    s[0] = ReadTags(s[0].Substring(1));
                     ind = FindArrayIndex(s[0], 0);
                 }
                 else throw new km3Exception(21, Tag, 1, "Mode(string Tag)", Errors.ReferencedParameter(1));
@@ -2561,11 +2570,12 @@ namespace Torralia.Automation
                 Sorting.Sort(ref ds);
                 double[] r = new double[] { ds[0] };
                 // Runs in the sorted data are compared with the best count so far. A tie appends
-                // to the result, and a longer run replaces it.
+                // to the result, and a longer run replaces it. The pass one past the end closes
+                // the last run.
                 int maxcount = 0, count = 1;
-                for (int i = 1; i <= ds.GetUpperBound(0); i++)
+                for (int i = 1; i <= ds.Length; i++)
                 {
-                    if (r[r.GetUpperBound(0)] == ds[i])
+                    if (i < ds.Length && ds[i - 1] == ds[i])
                     {
                         count++;
                         continue;
@@ -2787,7 +2797,7 @@ namespace Torralia.Automation
             public static string Start(string Tag)
             {
                 string[] s = Tag.SplitString(",", aSkip, psso);
-                if (s.Length == 0) return TimeFormat.UnFormatTime(vOldScript.Events[cLine].Start).ToString();
+                if (s.Length == 0) return TimeFormat.UnFormatTime(vOldScript.Events[cLine].StartTime.Time).ToString();
                 else throw new km3Exception(48, Tag, "Start(string Tag)", Errors.NoOverloadParams(Tags[48].Name, s.Length));
             }
 
@@ -2895,14 +2905,14 @@ namespace Torralia.Automation
                 else if (s.Length == 1)
                 {
                     int ct;
-                    if (!int.TryParse(ReadTags(s[0]), out ct)) throw new km3Exception(34, Tag, 1, "SyllableDuration(string Tag)", Errors.ImplicitStringToInteger);
+                    if (!int.TryParse(ReadTags(s[0]), out ct)) throw new km3Exception(24, Tag, 1, "SyllableDuration(string Tag)", Errors.ImplicitStringToInteger);
                     ct = Math.Max(0, ct);
                     return SyllDurNoPause(ct);
                 }
                 else if (s.Length == 2)
                 {
                     int ct;
-                    if (!int.TryParse(ReadTags(s[1]), out ct)) throw new km3Exception(34, Tag, 1, "SyllableDuration(string Tag)", Errors.ImplicitStringToInteger);
+                    if (!int.TryParse(ReadTags(s[1]), out ct)) throw new km3Exception(24, Tag, 1, "SyllableDuration(string Tag)", Errors.ImplicitStringToInteger);
                     if (s[0] == "0" || s[0] == "nopause")
                     {
                         ct = Math.Max(0, ct);
@@ -2913,9 +2923,9 @@ namespace Torralia.Automation
                         ct = ct.MaxMin(0, cKaraLine.Timings.GetUpperBound(0));
                         return (cKaraLine.Timings[ct].Time * 10).ToString();
                     }
-                    else throw new km3Exception(34, Tag, 1, "SyllableDuration(string Tag)", Errors.ArgumentOutOfRange);
+                    else throw new km3Exception(24, Tag, 1, "SyllableDuration(string Tag)", Errors.ArgumentOutOfRange);
                 }
-                else throw new km3Exception(34, Tag, "SyllableDuration(string Tag)", Errors.NoOverloadParams(Tags[34].Name, s.Length));
+                else throw new km3Exception(24, Tag, "SyllableDuration(string Tag)", Errors.NoOverloadParams(Tags[24].Name, s.Length));
             }
 
             /// <summary>
@@ -3208,14 +3218,14 @@ namespace Torralia.Automation
                 string[] s = Tag.SplitString(",", aSkip, psso);
                 if (s.Length == 0)
                 {
-                    int i = TimeFormat.UnFormatTime(cEvent.End) - TimeFormat.UnFormatTime(cEvent.Start);
+                    int i = TimeFormat.UnFormatTime(cEvent.EndTime.Time) - TimeFormat.UnFormatTime(cEvent.StartTime.Time);
                     return i.ToString();
                 }
                 else if (s.Length == 1)
                 {
                     if (s[0] == "0" || s[0] == "event")
                     {
-                        int i = TimeFormat.UnFormatTime(cEvent.End) - TimeFormat.UnFormatTime(cEvent.Start);
+                        int i = TimeFormat.UnFormatTime(cEvent.EndTime.Time) - TimeFormat.UnFormatTime(cEvent.StartTime.Time);
                         return i.ToString();
                     }
                     else if (s[0] == "1" || s[0] == "ktags")

@@ -141,11 +141,10 @@ namespace Torralia.Imaging
 		{
 			int TotalMatch = 0;
 			int TotalSample = 0;
-			// CompareArea must lie inside both bitmaps for LockBits to succeed. Each bitmap is
-			// locked in its own pixel format, so byte offsets are read as raw bytes of that
-			// format.
-			BitmapData BitmapData1 = Image1.LockBits(vCompareArea, ImageLockMode.ReadOnly, Image1.PixelFormat);
-			BitmapData BitmapData2 = Image2.LockBits(vCompareArea, ImageLockMode.ReadOnly, Image2.PixelFormat);
+			// CompareArea must lie inside both bitmaps for LockBits to succeed. Both bitmaps are
+			// read as 24-bit RGB, three bytes per pixel, whatever their own format.
+			BitmapData BitmapData1 = Image1.LockBits(vCompareArea, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+			BitmapData BitmapData2 = Image2.LockBits(vCompareArea, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
 
 			if (vSampleMode == SampleModes.Pixel)
 			{
@@ -253,12 +252,12 @@ namespace Torralia.Imaging
 
 		private unsafe bool IsPixelMatch(int x, byte* Pixels1, byte* Pixels2)
 		{
-			// Byte offsets x*2, x*3 and x*4 within the row are compared.
-			for (int i = 2; i <= 4; i += 1)
+			// The three colour channels of pixel x, bytes x*3 to x*3+2 of the row, are compared.
+			for (int i = x * 3; i <= x * 3 + 2; i += 1)
 			{
 				// A byte matches only when it differs from the other by less than vPrecision. With
 				// precision 30, values 100 and 129 match, while 100 and 130 do not.
-				if (Pixels1[x * i] <= Pixels2[x * i] - vPrecision | Pixels1[x * i] >= Pixels2[x * i] + vPrecision)
+				if (Pixels1[i] <= Pixels2[i] - vPrecision | Pixels1[i] >= Pixels2[i] + vPrecision)
 					return false;
 			}
 

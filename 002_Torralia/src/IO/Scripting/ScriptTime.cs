@@ -1,4 +1,5 @@
 using System;
+using ScriptTimePrecision = Torralia.TimeFormat.TimePrecision;
 
 namespace Torralia.IO.Scripting
 {
@@ -312,15 +313,7 @@ namespace Torralia.IO.Scripting
 		/// <returns>This ScriptTime as string.</returns>
 		public override string ToString()
 		{
-			string returnStr;
-			returnStr = vHours.ToString() + ":" + PNum.AddLeadingZeros(vMinutes, 2) + ":" + PNum.AddLeadingZeros(vSeconds, 2) + ".";
-
-			if (vPrecision == ScriptTimePrecision.Two_Digits)
-				returnStr += PNum.AddLeadingZeros((int)System.Math.Round(vMilliseconds / 10.0, System.MidpointRounding.AwayFromZero), 2);
-			else
-				returnStr += PNum.AddLeadingZeros(vMilliseconds, 3);
-
-			return returnStr;
+			return ToTimeString(Milliseconds, vPrecision);
 		}
 		#endregion
 

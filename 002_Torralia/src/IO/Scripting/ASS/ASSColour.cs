@@ -39,7 +39,8 @@ namespace Torralia.IO.Scripting.ASS
 			vRed = colour.R;
 			vGreen = colour.G;
 			vBlue = colour.B;
-			vAlpha = colour.A;
+			// The script's alpha runs the other way: 00 is opaque.
+			vAlpha = (byte)(255 - colour.A);
 		}
 		/// <summary>
 		/// Initializes a new instance of the ASSColour class.

@@ -23,6 +23,7 @@ namespace Torralia.IO.Scripting.ASS
         {
             // The file name is kept by the base constructor, so a parameterless Save writes back
             // to the opened file.
+            this.Clear();
             this.Open(fileName);
         }
 
@@ -245,9 +246,10 @@ namespace Torralia.IO.Scripting.ASS
 
         public override void Save(string fileName)
         {
-            // Missing directories are created first because StreamWriter does not create them.
+            // Missing directories are created first because StreamWriter does not create them; a
+            // bare file name gives an empty directory, the current one.
             string dir = Path.GetDirectoryName(fileName);
-            if (!Directory.Exists(dir))
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
             {
                 Directory.CreateDirectory(dir);
             }

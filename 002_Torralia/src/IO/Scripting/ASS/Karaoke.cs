@@ -24,7 +24,7 @@ namespace Torralia.IO.Scripting.ASS
 		/// <param name="Line">String. The line to add the timing tags to.</param>
 		/// <param name="DivideMode">KaraokeDivideMode. How to divide up the line for tags.</param>
 		/// <returns>String. The line with the timing tags.</returns>
-		public static string AutoKaraTime(string Line, KaraokeDivideMode DivideMode)
+		public static string AutoKaraTime(this string Line, KaraokeDivideMode DivideMode)
         {
             // Existing karaoke tags are stripped first, so running this again replaces the timing
             // instead of stacking it.
@@ -82,7 +82,7 @@ namespace Torralia.IO.Scripting.ASS
 		/// <param name="Time">Integer. The initial time.</param>
 		/// <param name="DivideMode">KaraokeDivideMode. How to divide up the line for tags.</param>
 		/// <returns>String. The line with the timing tags.</returns>
-		public static string AutoKaraTime(string Line, int Time, KaraokeDivideMode DivideMode)
+		public static string AutoKaraTime(this string Line, int Time, KaraokeDivideMode DivideMode)
         {
             Line = Tags.RemoveTags(Line, TagType.Karaoke);
             string OutputLine = "";
@@ -230,7 +230,7 @@ namespace Torralia.IO.Scripting.ASS
                             if (Line.Substring(i - 1, 1) == "{")
                                 vStartTags = Line.Substring(0, i - 1);
                             else
-                                vStartTags = Line.Substring(0, i - 1) + "}";
+                                vStartTags = Line.Substring(0, i) + "}";
                         }
                         TStart = i;
                         // The new slot stays null until the end of the tag's number is found,

@@ -144,7 +144,7 @@ namespace Torralia.IO.Scripting.ASS
 						if (Line.Substring(c - 1, 1) == "{")
 							vStartTags = Line.Substring(0, c-1);
 						else
-							vStartTags = Line.Substring(0, c-1) + "}";
+							vStartTags = Line.Substring(0, c) + "}";
 					}
 
 					startIndex = c;
@@ -357,7 +357,7 @@ namespace Torralia.IO.Scripting.ASS
 		/// <returns></returns>
 		public static string AutoKaraTime(string line, ScriptTime startTime, ScriptTime endTime)
 		{
-			string tagFree = Tags.RemoveTags(line, TagType.Karaoke);
+			line = Tags.RemoveTags(line, TagType.Karaoke);
 
 			// The span is converted to centiseconds, the unit of k tags. For example, 1234 ms to
 			// 3456 ms gives 222.2, which rounds to 222.

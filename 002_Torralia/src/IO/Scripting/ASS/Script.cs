@@ -27,18 +27,19 @@ namespace Torralia.IO.Scripting.ASS
         ///<param name="path">String. The location from which the file will be loaded.</param>
 		public Script(string path) : base(path)
         {
+            Clear();
             Load(path);
         }
 
 		///<summary>Creates an empty script object.</summary>
-		public Script()
+		public Script() : base(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/New ASS Script.ass")
 		{
 			Clear();
 		}
 
 		///<summary>Creates an empty script object.</summary>
 		///<param name="Empty">Boolean. If true the script's styles section will be empty, if false there will be a default style present.</param>
-		public Script(bool Empty)
+		public Script(bool Empty) : base(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/New ASS Script.ass")
 		{
             Clear(Empty);
 		}
@@ -143,9 +144,9 @@ namespace Torralia.IO.Scripting.ASS
             fIn.Close();
             // Styles and events are never left empty after a load; a placeholder entry is added
             // when the file gave none.
-            if (vStyles.IsEmpty())
+            if (vStyles.Empty())
                 vStyles.Add();
-            if (vEvents.IsEmpty())
+            if (vEvents.Empty())
                 vEvents.Add();
         }
 
@@ -173,7 +174,7 @@ namespace Torralia.IO.Scripting.ASS
             for (int i = 0; i <= vKnownSections.GetUpperBound(0); ++i)
             {
                 // Empty extra sections are skipped entirely, including their blank separator line.
-                if (vKnownSections[i].IsEmpty() == false)
+                if (vKnownSections[i].Empty() == false)
                 {
                     fOut.WriteLine();
                     vKnownSections[i].WriteSection(fOut);
@@ -181,7 +182,7 @@ namespace Torralia.IO.Scripting.ASS
             }
             for (int i = 0; i <= vUnknownSections.GetUpperBound(0); ++i)
             {
-                if (vUnknownSections[i].IsEmpty() == false)
+                if (vUnknownSections[i].Empty() == false)
                 {
                     fOut.WriteLine();
                     vUnknownSections[i].WriteSection(fOut);

@@ -61,7 +61,7 @@ namespace Torralia.IO.Scripting.ASS
 
 		public int PlayResX{
 			get { return vPlayResX; }
-			// Values below one are raised by EnsureAboveZero; default is 1024 by 576.
+			// Negative values are raised to 0 by EnsureAboveZero; default is 1024 by 576.
 			set { vPlayResX = PNum.EnsureAboveZero(value); }
 		}
 
@@ -173,8 +173,8 @@ namespace Torralia.IO.Scripting.ASS
 												{
 													if(PString.SafeSubstring(line, 0, 9) == "PlayResX:")
 													{
-														// If parsing fails TryParse leaves 0, which is then
-														// raised to the minimum instead of keeping the
+														// If parsing fails TryParse leaves 0, which
+														// EnsureAboveZero keeps, instead of keeping the
 														// earlier value.
 														int.TryParse(PString.SafeSubstring(line, 9).Trim(), out vPlayResX);
 														vPlayResX = PNum.EnsureAboveZero(vPlayResX);

@@ -145,9 +145,7 @@ namespace Torralia.IO.Scripting.ASS
             // Any exception while scanning returns the original text unchanged.
             try
             {
-                // The scan starts at index 1, so an override block at index 0 is not detected as
-                // one.
-                for (int i = 1; i <= (line.Length - 1); i++)
+                for (int i = 0; i <= (line.Length - 1); i++)
                 {
                     // Inside the parentheses of \t, backslashes are not treated as tag starts, so
                     // tags within a transition stay with it.
@@ -279,7 +277,7 @@ namespace Torralia.IO.Scripting.ASS
         /// False is passed to Replace, unlike RemoveSoftLineBreaks; the meaning of this argument is
         /// defined by PString.Replace.
         /// </summary>
-        public static string RemoveLineBreaks(string line)
+        public static string RemoveLineBreaks(this string line)
         {
             return PString.Replace(line, @"\n", "", false);
         }
@@ -310,6 +308,64 @@ namespace Torralia.IO.Scripting.ASS
         public static string RemoveSpecialCharacters(string line)
         {
             return PString.RemoveString(line, SpecialCharacters);
+        }
+
+        /// <summary>
+        /// Merges adjacent override blocks and moves the karaoke tags to the front of each block,
+        /// the other tags keeping their order; "{\b1\k10}ab{\i1}{\k20}cd" gives
+        /// "{\k10\b1}ab{\k20\i1}cd". A tag's parentheses, as in \t(...), are not split.
+        /// </summary>
+        public static string Organize(string line)
+        {
+            string output = string.Empty;
+            int i = 0;
+            while (i < line.Length)
+            {
+                int close = line.IndexOf('}', i);
+                if (line[i] != '{' || close == -1)
+                {
+                    output = output + line[i];
+                    i++;
+                    continue;
+                }
+                string block = string.Empty;
+                while (i < line.Length && line[i] == '{' && close != -1)
+                {
+                    block = block + line.Substring(i + 1, close - i - 1);
+                    i = close + 1;
+                    close = line.IndexOf('}', i);
+                }
+                string karaoke = string.Empty;
+                string others = string.Empty;
+                int start = 0;
+                int depth = 0;
+                for (int c = 0; c <= block.Length; c++)
+                {
+                    if (c < block.Length && block[c] == '(')
+                    {
+                        depth++;
+                    }
+                    else if (c < block.Length && block[c] == ')')
+                    {
+                        depth--;
+                    }
+                    else if (c == block.Length || (c > 0 && block[c] == '\\' && depth <= 0))
+                    {
+                        string tag = PString.Cut(block, start, c - 1);
+                        if (PString.FindIndex(tag, 0, KaraokeLine.KTags) >= 0)
+                        {
+                            karaoke = karaoke + tag;
+                        }
+                        else
+                        {
+                            others = others + tag;
+                        }
+                        start = c;
+                    }
+                }
+                output = output + "{" + karaoke + others + "}";
+            }
+            return output;
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ namespace Torralia.IO.Scripting.ASS
     /// <summary>
     /// Enumerated type representing all possible line types in an ASS events section.
     /// </summary>
-    public enum LineType
+    public enum EventType
 	{
 		///<summary>Represents an ASS 'Dialogue: ' line.</summary>
 		Dialogue = 0,
