@@ -578,6 +578,9 @@ namespace Torralia.Automation
                 // The parsed karaoke line is cached once per source line. Each member gets a fresh
                 // clone of it, so template changes do not build up.
                 vKaraLines[i] = new KaraokeLine(vOldScript.Events[i].Dialogue, true);
+                // The conditions of the Run block read the current line, as its members do.
+                cKaraLine = (KaraokeLine)vKaraLines[i].Clone();
+                cEvent = (Torralia.IO.Scripting.ASS.Event)vOldScript.Events[i].Clone();
                 ProcessConditionSet(vConditionSet);
             }
         }
