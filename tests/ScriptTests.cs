@@ -107,7 +107,8 @@ namespace Torralia.Tests
 
 			string saved = Path.Combine(vFolder, "out.ass");
 			script.Save(saved);
-			ASSScript reloaded = new ASSScript(saved);
+			ASSScript reloaded = new ASSScript();
+			reloaded.Open(saved);
 			AssertSample(reloaded.ScriptInfo, reloaded.Styles, reloaded.Events, reloaded.UnknownSections);
 			string text = reloaded.ToString();
 			Assert.Contains("Title: Round trip" + Environment.NewLine, text);
