@@ -12,7 +12,7 @@ namespace Torralia
 		/// </summary>
 		public static void IncrementArray<T>(ref T[] A)
 		{
-			Array.Resize(ref A, A == null ? 1 : A.Length + 1);
+			Array.Resize(ref A, A.Length + 1);
 		}
 
 		public static void IncrementArrayAndSetValue<T>(ref T[] A, T Value)

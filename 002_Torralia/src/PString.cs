@@ -278,7 +278,7 @@ namespace Torralia
 					PArray.IncrementArrayAndSetValue(ref output, separator);
 				start = i + separator.Length;
 			}
-			AddPiece(ref output, S.Substring(Math.Min(start, S.Length)), Options);
+			AddPiece(ref output, S.Substring(start), Options);
 			return output;
 		}
 
