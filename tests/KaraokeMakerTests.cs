@@ -160,6 +160,14 @@ namespace Torralia.Tests
 			Assert.Equal(new[] { "A", "B", "C" }, Run(km3, three));
 			Assert.Equal(new[] { "B", "B", "B" }, Run("Template b { start=B; template=; } Event ev { } Run { if([cline]>=0 && ([style]!=\"x\" || [cline]<=0)){ ev.b(); } }", three));
 			Assert.Equal(new[] { "10|6|2.5" }, Run("Template m { start=<2*3+4>|<2(3)>|<10/4>; template=; } Event ev { } Run { if([cline]==0){ ev.m(); } }"));
+
+			Script styled = Timings(@"{\k30}hi{\k45}ka{\k20}ri {\k55}no", @"{\kf70}so{\kf80}ra", @"{\k40}u{\k60}mi {\k35}e {\k25}to");
+			styled.Events[1].Style = "Verse";
+			styled.Events[2].Style = "Verse";
+			string spaced = "Template a { start=A; template=; } Template b { start=B; template=; } Event ev { } Run { if(";
+			Assert.Equal(new[] { "A", "A", "B" }, Run(spaced + "[style] == \"Verse\"){ ev.a(); } else { ev.b(); } }", styled));
+			Assert.Equal(new[] { "B", "A", "A" }, Run(spaced + "[sc] == 2 || [style] != \"Verse\"){ ev.a(); } else { ev.b(); } }", styled));
+			Assert.Equal(new[] { "A", "B", "A" }, Run(spaced + "[sc]>3 && ([cline]==0 || [cline]==2)){ ev.a(); } else { ev.b(); } }", styled));
 		}
 
 		[Fact]

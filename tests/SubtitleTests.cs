@@ -150,6 +150,12 @@ namespace Torralia.Tests
 			Assert.Equal("0:01:01.00", time.ToString());
 			time.SubtractTime("0:02:00.00");
 			Assert.Equal("0:00:00.00", time.ToString());
+
+			TimeFormat precise = new TimeFormat(1500, TimeFormat.TimePrecision.ThreeDigits);
+			precise.AddTime(2751);
+			Assert.Equal("0:00:04.251", precise.ToString());
+			precise.SubtractTime("0:00:01.00");
+			Assert.Equal("0:00:03.251", precise.ToString());
 		}
 
 		[Fact]
@@ -180,12 +186,12 @@ namespace Torralia.Tests
 		{
 			Assert.Equal(@"{\b1}{\k1}a{\k1}b{\k1} {\k1}c", Karaoke.AutoKaraTime(@"{\b1\k9}ab c", KaraokeDivideMode.Character));
 			Assert.Equal(@"{\k1}a{\k1}b {\k1}c", Karaoke.AutoKaraTime("ab c", KaraokeDivideMode.CharacterNoSpace));
-			Assert.Equal(@"{\k1}ab {\k1}c", Karaoke.AutoKaraTime("ab c", KaraokeDivideMode.Word));
-			Assert.Equal(@"{\k7}ab {\k7}c", Karaoke.AutoKaraTime("ab c", 7, KaraokeDivideMode.Word));
+			Assert.Equal(@"{\k1}one\N{\k1}two {\k1}three", Karaoke.AutoKaraTime(@"one\Ntwo three", KaraokeDivideMode.Word));
+			Assert.Equal(@"{\k30}one\Ntwo {\k30}three", Karaoke.AutoKaraTime(@"one\Ntwo three", 30, KaraokeDivideMode.Word));
 			Assert.Equal(@"{\k7}a{\k7}b", Karaoke.AutoKaraTime("ab", 7, KaraokeDivideMode.Character));
 			Assert.Equal(@"{\k100}{\i1}ab {\k200}cdef", Karaoke.AutoKaraTime(@"{\k5}{\i1}ab cdef", "0:00:01.00", "0:00:04.00"));
 
-			Assert.Equal(@"{\k1}ab {\k1}c", KaraokeLine.AutoKaraTime(@"{\k9}ab c", KaraokeDivideMode.Word));
+			Assert.Equal(@"{\k1}one\N{\k1}two {\k1}three", KaraokeLine.AutoKaraTime(@"{\k9}one\Ntwo three", KaraokeDivideMode.Word));
 			Assert.Equal(@"{\k100}ab {\k200}cdef", KaraokeLine.AutoKaraTime(@"{\k5}ab {\k5}cdef", new ScriptTime(1000), new ScriptTime(4000)));
 			Assert.Throws<ArgumentOutOfRangeException>(() => KaraokeLine.AutoKaraTime("ab", new ScriptTime(2000), new ScriptTime(1000)));
 		}

@@ -250,7 +250,8 @@ namespace Torralia
 
 		/// <summary>
 		/// Splits S on the longest separator found where Skip (if any) reports the position as
-		/// not skipped. Count (0 for no limit) is the most pieces; the rest, separators included,
+		/// not skipped, or where no region is open and the separator is one of Skip's
+		/// IgnoreStrings. Count (0 for no limit) is the most pieces; the rest, separators included,
 		/// goes into the last one.
 		/// </summary>
 		private static string[] SplitString(string S, string[] Separators, int Count, SkipStringStream Skip, TorraliaStringSplitOptions Options)
@@ -263,10 +264,10 @@ namespace Torralia
 			for (int i = 0; i < S.Length; i++)
 			{
 				bool skipped = Skip != null && Skip.Skip(S, i);
-				if (i < start || skipped || (Count > 0 && pieces >= Count - 1))
+				if (i < start || (Count > 0 && pieces >= Count - 1))
 					continue;
 				int found = FindIndex(S, i, Separators);
-				if (found == -1)
+				if (found == -1 || (skipped && (Skip.Length != 0 || Array.IndexOf(Skip.IgnoreStrings, Separators[found]) == -1)))
 					continue;
 				string separator = Separators[found];
 				string piece = S.Substring(start, i - start);

@@ -192,7 +192,7 @@ namespace Torralia
         ///<param name="Time">Integer. The time, in milliseconds, to set.</param>
 		public void SetTime(int Time)
 		{
-			vTime = FormatTime(Time);
+			vTime = FormatTime(Time, vPrecision);
 		}
 
 		///<summary>Sets the time.</summary>
@@ -206,9 +206,7 @@ namespace Torralia
 		///<param name="Time">Integer. The number of milliseconds to add.</param>
 		public void AddTime(int Time)
 		{
-			// This uses the two-digit form, so a three-digit time string loses its millisecond
-			// digit and its precision.
-			vTime = FormatTime(UnFormatTime(vTime) + Time);
+			vTime = FormatTime(UnFormatTime(vTime, vPrecision) + Time, vPrecision);
 		}
 
 		///<summary>Adds the specified time.</summary>
@@ -216,14 +214,14 @@ namespace Torralia
 		///<preconditions>Time should be in the format 0:00:00.00 (ASS) or 0:00:00.000.</preconditions>
 		public void AddTime(string Time)
 		{
-			vTime = FormatTime(UnFormatTime(vTime) + UnFormatTime(Time));
+			vTime = FormatTime(UnFormatTime(vTime, vPrecision) + UnFormatTime(Time), vPrecision);
 		}
 
 		///<summary>Subtracts the specified time.</summary>
 		///<param name="Time">Integer. The number of milliseconds to subtract.</param>
 		public void SubtractTime(int Time)
 		{
-			vTime = FormatTime(UnFormatTime(vTime) - Time);
+			vTime = FormatTime(UnFormatTime(vTime, vPrecision) - Time, vPrecision);
 		}
 
 		///<summary>Subtracts the specified time.</summary>
@@ -231,8 +229,8 @@ namespace Torralia
 		///<preconditions>Time should be in the format 0:00:00.00 (ASS) or 0:00:00.000.</preconditions>
 		public void SubtractTime(string Time)
 		{
-			// A result below zero is clamped to 0:00:00.00 by FormatTime.
-			vTime = FormatTime(UnFormatTime(vTime) - UnFormatTime(Time));
+			// A result below zero is clamped to zero by FormatTime.
+			vTime = FormatTime(UnFormatTime(vTime, vPrecision) - UnFormatTime(Time), vPrecision);
 		}
     }
 }

@@ -1108,7 +1108,7 @@ namespace Torralia.Automation
                 else return new string[] { s.Substring(0, Index).Trim(), LogicalOperators[1], s.Substring(Index + 1).Trim() };
             }
 
-            return s.SplitString(new string[] { LogicalOperators[4], LogicalOperators[5] }, Skip, TorraliaStringSplitOptions.RemoveEmptyEntires | TorraliaStringSplitOptions.DoNotRemoveWhiteSpace | TorraliaStringSplitOptions.IncludeSplitString);
+            return s.SplitString(new string[] { LogicalOperators[4], LogicalOperators[5] }, Skip, TorraliaStringSplitOptions.RemoveEmptyEntires | TorraliaStringSplitOptions.TrimWhiteSpace | TorraliaStringSplitOptions.IncludeSplitString);
         }
 
         /// <summary>
@@ -1120,10 +1120,10 @@ namespace Torralia.Automation
             SkipString Skip = new SkipString("\"", "\"", 2);
             Skip.AddIgnore("\\\"");
             Skip.Add("(", ")", 1);
-            string[] s1 = c.SplitString("||", Skip);
+            string[] s1 = c.SplitString("||", Skip, TorraliaStringSplitOptions.TrimWhiteSpace);
             for (int j = 0; j <= s1.GetUpperBound(0); j++)
             {
-                string[] s2 = s1[j].SplitString("&&", Skip);
+                string[] s2 = s1[j].SplitString("&&", Skip, TorraliaStringSplitOptions.TrimWhiteSpace);
                 int i;
                 for (i = 0; i <= s2.GetUpperBound(0); i++)
                 {
