@@ -10,8 +10,6 @@ namespace Torralia
 	{
 		///<summary>Empty pieces are kept (the default).</summary>
 		DoNotRemoveEmptyEntires = 0,
-		///<summary>Pieces are not trimmed (the default).</summary>
-		DoNotRemoveWhiteSpace = 0,
 		///<summary>Each separator stays at the end of the piece before it.</summary>
 		KeepDelimiter = 1,
 		///<summary>Each separator is put in its own element after the piece before it.</summary>
