@@ -154,6 +154,7 @@ namespace Torralia.Tests
 			TimeFormat precise = new TimeFormat(1500, TimeFormat.TimePrecision.ThreeDigits);
 			precise.AddTime(2751);
 			Assert.Equal("0:00:04.251", precise.ToString());
+			Assert.Equal(4251, precise.GetUnFormattedTime());
 			precise.SubtractTime("0:00:01.00");
 			Assert.Equal("0:00:03.251", precise.ToString());
 		}

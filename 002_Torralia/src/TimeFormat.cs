@@ -87,7 +87,7 @@ namespace Torralia
 		///<summary>Retreives the UnFormatted Time.</summary>
 		public int GetUnFormattedTime()
         {
-            return UnFormatTime(vTime);
+            return UnFormatTime(vTime, vPrecision);
         }
 		
 		///<summary>Returns the value represented by the time string to milliseconds.</summary>
