@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Threading;
 using Torralia.Imaging;
 using Xunit;
 
@@ -52,6 +53,15 @@ namespace Torralia.Tests
 				Sorting.Sort(ref numbers, new StringComparer(StringCompareMode.Numeric), method);
 				Assert.Equal(new[] { "9", "10", "100" }, numbers);
 			}
+
+			// Reversed and sorted input keep the default quick sort's recursion shallow.
+			int[] reversed = new int[20000];
+			for (int i = 0; i < reversed.Length; i++)
+				reversed[i] = reversed.Length - i;
+			Thread thread = new Thread(delegate() { Sorting.Sort(ref reversed); Sorting.Sort(ref reversed); }, 128 * 1024);
+			thread.Start();
+			thread.Join();
+			Assert.Equal(new[] { 1, 2, 20000 }, new[] { reversed[0], reversed[1], reversed[19999] });
 		}
 
 		[Fact]
@@ -61,6 +71,7 @@ namespace Torralia.Tests
 			Assert.Throws<Exception>(() => Sorting.Sort(ref ints, (SortingMethod)99));
 			object[] items = { new object(), new object() };
 			Assert.Throws<Exception>(() => Sorting.Sort(ref items, SortingMethod.BubbleSort));
+			Assert.Equal("Unable to 'Merge Sort' as System.Object isn't comparable.", Assert.Throws<Exception>(() => Sorting.Sort(ref items, SortingMethod.MergeSort)).Message);
 			int[] empty = new int[0];
 			Sorting.Sort(ref empty);
 			Assert.Empty(empty);

@@ -48,6 +48,8 @@ namespace Torralia.Tests
 		[Fact]
 		public void InitializeListsTheKm3PluginOfTheFolder()
 		{
+			// A DLL that is no assembly is skipped.
+			File.WriteAllText(Path.Combine(vFolder, "plugins", "native.dll"), "not an assembly");
 			LoadPlugins("plugins");
 			Assert.Single(PluginServices.SelectionPlugins);
 			Assert.Equal("Karaoke Maker 3 Section Plugin", PluginServices.SelectionPlugins[0].Instance.Info.Name);

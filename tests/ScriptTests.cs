@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Torralia.IO.Scripting.ASS;
 using Xunit;
 
@@ -97,6 +98,11 @@ namespace Torralia.Tests
 			script.Save(saved);
 			Script reloaded = new Script(saved);
 			AssertSample(reloaded.ScriptInfo, reloaded.Styles, reloaded.Events, reloaded.UnknownSections);
+
+			// A UTF-16 file is saved back in UTF-16.
+			string wide = Path.Combine(vFolder, "wide.ass");
+			File.WriteAllText(wide, SampleScript, Encoding.Unicode);
+			Assert.Equal("utf-16", new Script(wide).ScriptEncoding.WebName);
 		}
 
 		[Fact]
@@ -123,6 +129,16 @@ namespace Torralia.Tests
 			string missing = Path.Combine(vFolder, "missing.ass");
 			Assert.Equal("File not found!", Assert.Throws<Exception>(() => new Script(missing)).Message);
 			Assert.Equal("File not found!", Assert.Throws<Exception>(() => new ASSScript(missing)).Message);
+
+			// A failed load leaves the script as it was.
+			Script script = new Script();
+			int styles = script.Styles.Count;
+			Assert.Throws<Exception>(() => script.Load(missing));
+			Assert.Equal(styles, script.Styles.Count);
+			ASSScript assScript = new ASSScript();
+			int events = assScript.Events.Count;
+			Assert.Throws<Exception>(() => assScript.Open(missing));
+			Assert.Equal(events, assScript.Events.Count);
 		}
 
 		[Fact]

@@ -44,6 +44,10 @@ namespace Torralia.Tests
 			Assert.Equal("&HFF8040&", full.ASSColourTag);
 			Assert.Equal("&H80&", full.ASSAlphaTag);
 			Assert.Equal("#4080FF", full.HTMLColour);
+			// Script alpha 00 is opaque, System.Drawing's 255.
+			Assert.Equal(Color.FromArgb(0x7F, 0x40, 0x80, 0xFF).ToArgb(), full.Colour.ToArgb());
+			full.Colour = Color.Red;
+			Assert.Equal("&H000000FF", full.ToString());
 
 			ASSColour tag = ASSColour.Parse("&H0000FF&");
 			Assert.Equal("&H000000FF", tag.ToString());
@@ -81,6 +85,7 @@ namespace Torralia.Tests
 			string comment = "Comment: 0,0:00:00.00,0:00:01.00,Default,,0000,0000,0000,,note";
 			Assert.Equal(EventType.Comment, new Event(comment).EventType);
 			Assert.Equal(comment, new Event(comment).ToString());
+			Assert.Equal("Comment: 0,0:00:00.00,0:00:00.00,Default,,0000,0000,0000,,", new Event("Comment: 0,0:00:01.00").ToString());
 			Assert.Equal(";remark", new Event(";remark").ToString());
 			Assert.Equal(EventType.Space, new Event("   ").EventType);
 			Assert.Equal(string.Empty, new Event("   ").ToString());
@@ -157,6 +162,8 @@ namespace Torralia.Tests
 			Assert.Equal(4251, precise.GetUnFormattedTime());
 			precise.SubtractTime("0:00:01.00");
 			Assert.Equal("0:00:03.251", precise.ToString());
+			precise.SetTime(1234);
+			Assert.Equal("0:00:01.234", precise.ToString());
 		}
 
 		[Fact]
@@ -169,6 +176,8 @@ namespace Torralia.Tests
 			Assert.Equal(@"{\b1}x", Tags.RemoveTags(@"{\pos(1,2)\b1}x", 1));
 			Assert.Equal("x", Tags.RemoveTags(@"{\move(1,2,3,4)}x", 1));
 			Assert.Equal(@"ab", Tags.RemoveTags(@"{\b1}a\Nb\h", true));
+			Assert.Equal("a}", Tags.RemoveTags("a}"));
+			Assert.Equal("a}", Tags.RemoveTags("a}", TagType.Karaoke));
 		}
 
 		[Fact]
@@ -191,6 +200,7 @@ namespace Torralia.Tests
 			Assert.Equal(@"{\k30}one\Ntwo {\k30}three", Karaoke.AutoKaraTime(@"one\Ntwo three", 30, KaraokeDivideMode.Word));
 			Assert.Equal(@"{\k7}a{\k7}b", Karaoke.AutoKaraTime("ab", 7, KaraokeDivideMode.Character));
 			Assert.Equal(@"{\k100}{\i1}ab {\k200}cdef", Karaoke.AutoKaraTime(@"{\k5}{\i1}ab cdef", "0:00:01.00", "0:00:04.00"));
+			Assert.Equal(@"{\k0}{\i1}", Karaoke.AutoKaraTime(@"{\i1}", "0:00:01.00", "0:00:04.00"));
 
 			Assert.Equal(@"{\k1}one\N{\k1}two {\k1}three", KaraokeLine.AutoKaraTime(@"{\k9}one\Ntwo three", KaraokeDivideMode.Word));
 			Assert.Equal(@"{\k100}ab {\k200}cdef", KaraokeLine.AutoKaraTime(@"{\k5}ab {\k5}cdef", new ScriptTime(1000), new ScriptTime(4000)));
@@ -237,6 +247,12 @@ namespace Torralia.Tests
 			Assert.Equal(@"{\i1}a", inner.Timings[0].Character(0));
 			Assert.Empty(new KaraokeLine("plain").Timings);
 			Assert.Equal("plain", new KaraokeLine("plain").StartTags);
+			Assert.Equal("a", new KaraokeLine("a").ToString());
+			Assert.Equal("a", new Karaoke.KaraokeLine("a").ToString());
+
+			// A syllable of tags alone is one character, index 0.
+			Assert.Equal(@"{\i1}", new KaraokeTiming(KTag.k_Highlight, 5, @"{\i1}").Character(0));
+			Assert.Equal(@"{\i1}", new Karaoke.KaraokeTiming(KTag.k_Highlight, 5, @"{\i1}").Character(0));
 		}
 	}
 }

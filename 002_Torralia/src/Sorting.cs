@@ -318,23 +318,23 @@ namespace Torralia
             // use merge sort
             else if (SortingMethod == Torralia.SortingMethod.MergeSort)
             {
-                // This branch calls InsertionSort with the same three compare modes as the
+                // This branch calls MergeSort with the same three compare modes as the
                 // branches above.
                 if (Array[0] is IComparable)
                 {
-                    Sorting.InsertionSort<T>(ref Array, CompareMode.IComparable);
+                    Sorting.MergeSort<T>(ref Array, CompareMode.IComparable);
                 }
 
                 // check that the objects support the IComparable interface <T>.
                 else if (Array[0] is IComparable<T>)
                 {
-                    Sorting.InsertionSort<T>(ref Array, CompareMode.GenericIComparable);
+                    Sorting.MergeSort<T>(ref Array, CompareMode.GenericIComparable);
                 }
 
                 //  Otherwise we can't sort it.
                 else
                 {
-                    Sorting.InsertionSort<T>(ref Array, CompareMode.None);
+                    Sorting.MergeSort<T>(ref Array, CompareMode.None);
                 }
                 return;
             }
@@ -763,9 +763,11 @@ namespace Torralia
         {
             int LeftCopy = Left;
             int RightCopy = Right;
-            // The first element of the range is taken as the pivot, which leaves a hole at Left.
-            // The loop then fills holes alternately from the right end and from the left end, and
-            // the pivot is written back into the final hole.
+            // The middle element of the range is swapped to the front and taken as the pivot, so
+            // sorted input splits evenly, and this leaves a hole at Left. The loop then fills
+            // holes alternately from the right end and from the left end, and the pivot is
+            // written back into the final hole.
+            Sorting.Swap<T>(ref a[Left], ref a[(Left + Right) / 2]);
             T Pivot = a[Left];
 
             if (Compare == CompareMode.IComparable)
@@ -866,7 +868,9 @@ namespace Torralia
             int LeftCopy = Left;
             int RightCopy = Right;
             // Same hole-filling partition as the CompareMode version, with the comparer deciding
-            // the order. For example, [5,2,8,1] ends as [1,2,5,8] with the pivot 5 at index 2.
+            // the order. For example, [2,5,8,1] swaps its middle 5 to the front and ends as
+            // [1,2,5,8] with the pivot 5 at index 2.
+            Sorting.Swap<T>(ref a[Left], ref a[(Left + Right) / 2]);
             T Pivot = a[Left];
 
             while (Left < Right)

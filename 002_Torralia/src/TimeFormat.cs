@@ -167,9 +167,15 @@ namespace Torralia
 				Minutes = CalcTotal;
 			}
 
-			// Hours are capped at 9 so the single hour digit that UnFormatTime expects still
-			// holds; longer times are cut off, not wrapped.
-			Hours = Math.Min(9, Hours);
+			// Times beyond 9 hours saturate to 9:59:59 with the largest fraction, so the single
+			// hour digit that UnFormatTime expects still holds.
+			if (Hours > 9)
+			{
+				Hours = 9;
+				Minutes = 59;
+				Seconds = 59;
+				Read = Precision == TimePrecision.ThreeDigits ? 999 : 990;
+			}
 
 			if (Precision == TimePrecision.ThreeDigits)
 				return Hours + ":" + PNum.AddLeadingZeros(Minutes, 2) + ":" + PNum.AddLeadingZeros(Seconds, 2) + "." + PNum.AddLeadingZeros(Read, 3);

@@ -58,12 +58,18 @@ namespace Torralia.Plugins
 		private static void LoadPlugins()
 		{
 			// Only the top level of the folder is scanned; the extension match is case-sensitive,
-			// so ".DLL" files are skipped.
+			// so ".DLL" files are skipped. A native DLL, or an assembly whose types cannot be
+			// loaded, is skipped too.
 			foreach(string file in Directory.GetFiles(PluginDirectory))
 			{
 				if(Path.GetExtension(file) == ".dll")
 				{
-					AddPlugin(file);
+					try
+					{
+						AddPlugin(file);
+					}
+					catch(BadImageFormatException) {}
+					catch(ReflectionTypeLoadException) {}
 				}
 			}
 		}

@@ -123,15 +123,15 @@ namespace Torralia.IO.Scripting.ASS
 		/// </summary>
 		public Color Colour
 		{
-			// Passes the stored alpha straight through, so a colour parsed without alpha has a
-			// Color alpha of 0.
-			get {return Color.FromArgb(vAlpha, vRed, vGreen, vBlue);}
+			// The script's alpha runs the other way, so it is inverted both ways: a colour parsed
+			// without alpha is an opaque Color.
+			get {return Color.FromArgb(255 - vAlpha, vRed, vGreen, vBlue);}
 			set
 			{
 				vRed = value.R;
 				vBlue = value.B;
 				vGreen = value.G;
-				vAlpha = value.A;
+				vAlpha = (byte)(255 - value.A);
 			}
 		}
 		/// <summary>

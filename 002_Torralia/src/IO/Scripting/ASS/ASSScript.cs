@@ -129,21 +129,17 @@ namespace Torralia.IO.Scripting.ASS
 
         public void Open(string fileName)
         {
-            // The default style and event entries are added before throwing, so the current
-            // sections gain an entry even though loading fails.
+            // A missing file throws before any section is changed.
             if (!File.Exists(fileName))
             {
-                this.vStyles.Add();
-                this.vEvents.Add();
                 throw new Exception("File not found!");
             }
             // Sections are reset only after the file is found, so a failed open keeps the earlier
             // content.
             this.Clear();
-            // True lets the reader detect a byte order mark; CurrentEncoding is read so Save
-            // writes the file back in the same encoding.
+            // True lets the reader detect a byte order mark on its first read; CurrentEncoding is
+            // read after the reads so Save writes the file back in the same encoding.
             StreamReader reader = new StreamReader(fileName, true);
-            this.ScriptEncoding = reader.CurrentEncoding;
             string line = string.Empty;
             string currentSection = string.Empty;
             // Blank lines are counted and replayed into the next section only once a non-blank
@@ -221,6 +217,7 @@ namespace Torralia.IO.Scripting.ASS
                     emptyLines = 0;
                 }
             }
+            this.ScriptEncoding = reader.CurrentEncoding;
             reader.Close();
             // Styles and events always end with at least one entry after loading.
             if (this.vStyles.Empty())

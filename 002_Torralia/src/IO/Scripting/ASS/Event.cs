@@ -127,7 +127,13 @@ namespace Torralia.IO.Scripting.ASS
 		private void SetEvent(string[] eventline, EventType type)
 		{
 			vType = type;
-			if(vType == EventType.Dialogue || vType == EventType.Comment)
+			if((vType == EventType.Dialogue || vType == EventType.Comment) && eventline.Length < 10)
+			{
+				// A line with fewer than ten fields becomes a blank event of its type.
+				Clear();
+				vType = type;
+			}
+			else if(vType == EventType.Dialogue || vType == EventType.Comment)
 			{
 				// Numeric fields that fail to parse are set to 0 by TryParse.
 				if(int.TryParse(eventline[0].Trim(), out vLayer))

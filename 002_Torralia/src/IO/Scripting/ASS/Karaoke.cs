@@ -151,8 +151,8 @@ namespace Torralia.IO.Scripting.ASS
                 int CurrentWeight = PString.SkipLength(Word[i], Skip);
                 // For a TotalTime of 200, "ab cd" gives 2/4 of 200 = 100 for each word. Each word
                 // is rounded on its own, so the sum can differ from TotalTime by a few units. A
-                // TotalWeight of zero puts a zero in the divisor.
-                int CurrentTime = (int)Math.Round((double)(TotalTime*CurrentWeight)/TotalWeight, MidpointRounding.AwayFromZero);
+                // line with no visible character has a TotalWeight of zero and gets times of 0.
+                int CurrentTime = TotalWeight == 0 ? 0 : (int)Math.Round((double)(TotalTime*CurrentWeight)/TotalWeight, MidpointRounding.AwayFromZero);
                 OutputLine += "{\\k" + CurrentTime + "}" + Word[i];
                 if (i < Word.GetUpperBound(0))
                     OutputLine += Word[i + 1];
@@ -190,6 +190,8 @@ namespace Torralia.IO.Scripting.ASS
 
             private void ParseKaraTimings(string Line)
             {
+                // A line too short for the loop, or with no karaoke tag, is all starting tags.
+                vStartTags = Line;
                 int TStart = 0;
                 int TEnd = 0;
                 int CurrentTagType = -1;
@@ -395,10 +397,10 @@ namespace Torralia.IO.Scripting.ASS
             public string Character(int index)
             {
                 // A syllable with no visible character counts as having just one character, index
-                // 1, which returns the whole syllable.
+                // 0, which returns the whole syllable.
                 if (SyllableNoTagsOrSpecialCharacters == string.Empty)
                 {
-                    if (index == 1)
+                    if (index == 0)
                         return vSyllable;
                     else
                         return string.Empty;

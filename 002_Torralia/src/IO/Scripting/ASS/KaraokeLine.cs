@@ -108,6 +108,8 @@ namespace Torralia.IO.Scripting.ASS
 			// text ends; startIndex > endIndex means a tag's time has not been closed yet.
 			int startIndex = 0, endIndex = 0;
 			int KIndex = -1;
+			// A line too short for the loop, or with no k tag, is all start tags.
+			vStartTags = Line;
 
 			// Scanning starts at 1 because a k tag is always preceded by at least its opening
 			// brace, and c - 1 is read on every match.
@@ -370,8 +372,7 @@ namespace Torralia.IO.Scripting.ASS
 				SSS.AddIgnoreString(Tags.SpecialCharacters[i]);
 
 			// The total length excludes whitespace, tags and special characters, so that only
-			// visible characters share the time. A line with no such characters divides by zero,
-			// which as a double gives NaN or Infinity before the int cast.
+			// visible characters share the time. A line with no such characters gets times of 0.
 			int lenTagFree = PString.SkipLength(PString.RemoveWhiteSpace(line), SSS);
 
 			string[] syllables = PString.SplitString(line, PString.WhiteSpace, SSS, TorraliaStringSplitOptions.AddDelimiterToArray);
@@ -385,7 +386,7 @@ namespace Torralia.IO.Scripting.ASS
 				// take the syllable length ratio & multiply by the available time
 				// if syllableLength = 3; lenTagFree = 12; availableTime = 5
 				// 3 / 12 * 5 = 1.25
-				int syllableTime = (int)System.Math.Round((syllableLength * availableTime) / (double)lenTagFree, System.MidpointRounding.AwayFromZero);
+				int syllableTime = lenTagFree == 0 ? 0 : (int)System.Math.Round((syllableLength * availableTime) / (double)lenTagFree, System.MidpointRounding.AwayFromZero);
 				// Each syllable is rounded on its own, so the sum of the k times can differ from
 				// availableTime by a few centiseconds.
 				returnStr += "{\\k" + syllableTime.ToString() + "}" + syllables[i];

@@ -91,11 +91,11 @@ namespace Torralia.IO.Scripting.ASS
 		/// <param name="index">The character to take.</param>
 		public string Character(int index)
 		{
-			// A syllable with no visible characters is treated as a single character at index 1;
+			// A syllable with no visible characters is treated as a single character at index 0;
 			// any other index returns empty.
 			if (SyllableNoTagsOrSpecialCharacters == string.Empty)
 			{
-				if (index == 1)
+				if (index == 0)
 					return vSyllable;
 				else
 					return string.Empty;

@@ -52,12 +52,9 @@ namespace Torralia.IO.Scripting.ASS
 		/// <param name="path">The path to load from.</param>
 		public void Load(string path)
 		{
-            // When the file is missing, a placeholder style and event are added to the current
-            // sections before the throw, so the previous contents are kept rather than cleared.
+            // When the file is missing, the throw leaves the previous contents as they were.
             if (File.Exists(path) == false)
             {
-                vStyles.Add();
-                vEvents.Add();
                 throw new Exception("File not found!");
             }
 
@@ -65,10 +62,9 @@ namespace Torralia.IO.Scripting.ASS
             // sections in place.
             Clear();
 
-            // The reader detects the encoding from a byte order mark, and Save later writes back
-            // with that same encoding.
+            // The reader detects the encoding from a byte order mark on its first read, and Save
+            // later writes back with that same encoding.
             StreamReader fIn = new StreamReader(path, true);
-            ScriptEncoding = fIn.CurrentEncoding;
             string Read;
             string CurSec = string.Empty;
             // Counts blank lines seen since the last non-blank line, so a section can replay them
@@ -141,6 +137,7 @@ namespace Torralia.IO.Scripting.ASS
                     Spaced = 0;
                 }
             }
+            ScriptEncoding = fIn.CurrentEncoding;
             fIn.Close();
             // Styles and events are never left empty after a load; a placeholder entry is added
             // when the file gave none.

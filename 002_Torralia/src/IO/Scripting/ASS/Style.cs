@@ -541,7 +541,7 @@ namespace Torralia.IO.Scripting.ASS
 			if (!(int.TryParse(style[18].Trim(), out vAlignment)))
 				vAlignment = 2;
 			else
-				vAlignment = PNum.MaxMin(vAlignment, 0, 9);
+				vAlignment = PNum.MaxMin(vAlignment, 1, 9);
 
 			if (!(int.TryParse(style[19].Trim(), out vLeftMargin)))
 				vLeftMargin = 10;

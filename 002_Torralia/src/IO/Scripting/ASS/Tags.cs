@@ -88,11 +88,11 @@ namespace Torralia.IO.Scripting.ASS
             }
             if (BitWise.IsIn(tagType, TagType.Font))
             {
-                PArray.Concat<string>(ref output, new string[] { @"\fn", @"\fsp", @"\fs" });
+                PArray.Concat<string>(ref output, new string[] { @"\fn" });
             }
             if (BitWise.IsIn(tagType, TagType.FontStyle))
             {
-                PArray.Concat<string>(ref output, new string[] { @"\b", @"\i", @"\s", @"\u" });
+                PArray.Concat<string>(ref output, new string[] { @"\b", @"\i", @"\s", @"\u", @"\fsp", @"\fs" });
             }
             if (BitWise.IsIn(tagType, TagType.Karaoke))
             {
@@ -184,7 +184,7 @@ namespace Torralia.IO.Scripting.ASS
                         }
                         continue;
                     }
-                    if (PString.CharAt(line, i) == "}")
+                    if (inOverride && PString.CharAt(line, i) == "}")
                     {
                         if (startIndex > lastTag)
                         {
@@ -230,13 +230,10 @@ namespace Torralia.IO.Scripting.ASS
                     lastTag = i;
                     inOverride = true;
                 }
-                else if (PString.CharAt(line, i) == "}")
+                else if (PString.CharAt(line, i) == "}" && inOverride)
                 {
-                    if (inOverride)
-                    {
-                        startIndex = i + 1;
-                        inOverride = false;
-                    }
+                    startIndex = i + 1;
+                    inOverride = false;
                 }
                 else if (lastTag > startIndex)
                 {
