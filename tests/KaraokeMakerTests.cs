@@ -174,6 +174,7 @@ namespace Torralia.Tests
 		public void TagsComputeValues()
 		{
 			Assert.Equal(new[] { "012|yes|808080|2.5|10|2-3|a[b" }, Run("Array m { } Template t { start=[for,(i=0;i<3;i++),[i]]|[if,([cline]==0),yes,else,no]|[hcs,1,2,000000,FFFFFF]|[median,1,3,2,4]|[median,10,9,100]|[mode,&m,1,2,2,3,3][m,0]-[m,1]|\"a[b\"; template=; } Event ev { } Run { if([cline]==0){ ev.t(); } }"));
+			Assert.Equal(new[] { "\"0|x\"" }, Run("Template t { start=\\\"[cline]|x\\\"; template=; } Event ev { } Run { if([cline]==0){ ev.t(); } }"));
 			Assert.Equal(new[] { @"{\kf20}|raoke", @"{\kf30}ka|oke", @"{\kf25}kara|" }, Run("Template t { template=[k,kf][sleft]|[sright]; linemode=1; } Event ev { } Run { if([cline]==0){ ev.t(); } }"));
 		}
 

@@ -1311,8 +1311,8 @@ namespace Torralia.Automation
             string r;
             int j;
             // A leading quote is dropped by starting the copy at index 1. A leading \" keeps one
-            // quote and starts at index 2. The loop starts at 1 either way, because the first
-            // character was handled here.
+            // quote and starts at index 2. The loop starts at j, past the characters handled
+            // here.
             if (Tag.SafeSubstring(0, 1) == @"""")
             {
                 r = string.Empty;
@@ -1328,7 +1328,7 @@ namespace Torralia.Automation
                 r = string.Empty;
                 j = 0;
             }
-            for (int i = 1; i < Tag.Length; i++)
+            for (int i = j; i < Tag.Length; i++)
             {
                 if (Tag.SafeSubstring(i, 2) == @"\""" || Tag.SafeSubstring(i, 2) == @"\\")
                 {
