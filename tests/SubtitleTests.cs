@@ -173,6 +173,7 @@ namespace Torralia.Tests
 			Assert.Equal("abcd", Tags.RemoveTags(@"{\k10}ab{\k20}cd", TagType.Karaoke));
 			Assert.Equal(@"{\b1}ab{\t(0,10,\k1)}cd", Tags.RemoveTags(@"{\b1\k10}ab{\kf20\t(0,10,\k1)}cd", TagType.Karaoke));
 			Assert.Equal(@"{\k1}ab", Tags.RemoveTags(@"{\b1\i1\k1}ab", TagType.FontStyle | TagType.Colour));
+			Assert.Equal(@"{\fnArial}x", Tags.RemoveTags(@"{\fs20\fnArial}x", TagType.FontStyle));
 			Assert.Equal(@"{\b1}x", Tags.RemoveTags(@"{\pos(1,2)\b1}x", 1));
 			Assert.Equal("x", Tags.RemoveTags(@"{\move(1,2,3,4)}x", 1));
 			Assert.Equal(@"ab", Tags.RemoveTags(@"{\b1}a\Nb\h", true));
