@@ -255,15 +255,11 @@ namespace Torralia.IO.Scripting.ASS
                             // with "{" and later text up to "}" completes that block.
                             vTimings[vTimings.GetUpperBound(0)] = new KaraokeTiming((KTag)CurrentTagType, int.Parse(PString.Cut(Line, TStart + Torralia.IO.Scripting.ASS.Karaoke.KTags[CurrentTagType].Length, i - 1)), "{");
                         }
-                        else if (i == Line.Length - 1)
+                        else if (i == Line.Length - 1 && vTimings.Length != 0)
                         {
                             // Reaching the last character adds the rest of the line to the last
-                            // syllable, or makes the whole line the starting tags when there is no
-                            // karaoke tag.
-                            if (vTimings.Length == 0)
-                                vStartTags = Line;
-                            else
-                                vTimings[vTimings.GetUpperBound(0)].Syllable += PString.Cut(Line, TEnd + 1, i);
+                            // syllable.
+                            vTimings[vTimings.GetUpperBound(0)].Syllable += PString.Cut(Line, TEnd + 1, i);
                         }
                     }
                 }

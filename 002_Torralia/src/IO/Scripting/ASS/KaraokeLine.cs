@@ -169,18 +169,10 @@ namespace Torralia.IO.Scripting.ASS
 					// those following tags stay inside a brace when the line is rebuilt.
 					vTimings[vTimings.GetUpperBound(0)] = new KaraokeTiming((KTag)KIndex, int.Parse(PString.Cut(Line, startIndex + KTags[KIndex].Length, c - 1)), "{");
 				}
-				else if (c == Line.Length - 1)
+				else if (c == Line.Length - 1 && vTimings.Length != 0)
 				{
-					// On the last character, a line with no k tags at all is kept whole as start
-					// tags; otherwise the remaining text belongs to the last syllable.
-					if (vTimings.Length == 0)
-					{
-						vStartTags = Line;
-					}
-					else
-					{
-						vTimings[vTimings.GetUpperBound(0)].Syllable += PString.Cut(Line, endIndex + 1, c);
-					}
+					// On the last character the remaining text belongs to the last syllable.
+					vTimings[vTimings.GetUpperBound(0)].Syllable += PString.Cut(Line, endIndex + 1, c);
 				}
 			}
 		}
