@@ -1,4 +1,4 @@
-using Torralia;using System;
+using System;
 using System.Collections.Generic;
 namespace Torralia {
     ///<summary>

@@ -1,4 +1,4 @@
-using Torralia;using System;
+using System;
 
 namespace Torralia {
     ///<summary>
@@ -15,7 +15,7 @@ namespace Torralia {
         /// Stack of indices into vSkipItems for the open regions, innermost last. Its length is the
         /// nesting depth, and it starts empty.
         /// </summary>
-        private Int32[] n;
+        private Int32[] vOpenSkips;
         ///<summary>
         ///Initialize the SkipStringStream with 1 SkipItem.
         ///</summary>
@@ -28,7 +28,7 @@ namespace Torralia {
             // 1 is the value Skip leaves after a position that opened or closed nothing, so a new
             // or reset stream reports a one-character step.
             vLastSkipLength = 1;
-            n = new Int32[0];
+            vOpenSkips = new Int32[0];
         }
         ///<summary>
         ///Initialize the SkipStringStream with an array of SkipItems.
@@ -41,7 +41,7 @@ namespace Torralia {
             vMinSkip = -1;
             vMaxSkip = -1;
             vLastSkipLength = 1;
-            n = new Int32[0];
+            vOpenSkips = new Int32[0];
         }
         ///<summary>
         ///Initialize the SkipStringStream.[no SkipItems/IgnoreStrings]
@@ -94,13 +94,13 @@ namespace Torralia {
         public SkipItem CurrentSkip {
             // Throws IndexOutOfRangeException when no region is open, because GetUpperBound(0) of
             // the empty stack is -1.
-            get { return vSkipItems[n[n.GetUpperBound(0)]]; }
+            get { return vSkipItems[vOpenSkips[vOpenSkips.GetUpperBound(0)]]; }
         }
         ///<summary>
         ///Gets how deep the current position is nested in open regions.
         ///</summary>
         public Int32 Length {
-            get { return n.Length; }
+            get { return vOpenSkips.Length; }
         }
         ///<summary>
         ///Gets the SkipItem(s) to search for in the SkipStringStream(s).
@@ -156,7 +156,7 @@ namespace Torralia {
         public void Reset() {
             // Items, ignore strings and both limits are kept. Only the open regions and the last
             // length are dropped.
-            this.n = new Int32[0];
+            this.vOpenSkips = new Int32[0];
             this.vLastSkipLength = 1;
         }
         ///<summary>
@@ -168,7 +168,7 @@ namespace Torralia {
             this.vMinSkip = -1;
             this.vMaxSkip = -1;
             this.vLastSkipLength = 1;
-            this.n = new Int32[0];
+            this.vOpenSkips = new Int32[0];
         }
         ///<summary>
         ///Handles the skipping.
@@ -184,27 +184,27 @@ namespace Torralia {
                 // The innermost end string is tested before any start string. So when Start equals
                 // End, as with quotes, the second quote closes the region instead of nesting a new
                 // one.
-                if((n.Length != 0) && (vSkipItems[n[n.GetUpperBound(0)]].End == PString.SafeSubstring(s, index, vSkipItems[n[n.GetUpperBound(0)]].End.Length))) {
-                    vLastSkipLength = vSkipItems[n[n.GetUpperBound(0)]].End.Length;
-                    // n.Length is still the depth before closing. With MinSkip 1, closing the
+                if((vOpenSkips.Length != 0) && (vSkipItems[vOpenSkips[vOpenSkips.GetUpperBound(0)]].End == PString.SafeSubstring(s, index, vSkipItems[vOpenSkips[vOpenSkips.GetUpperBound(0)]].End.Length))) {
+                    vLastSkipLength = vSkipItems[vOpenSkips[vOpenSkips.GetUpperBound(0)]].End.Length;
+                    // vOpenSkips.Length is still the depth before closing. With MinSkip 1, closing the
                     // outermost region gives 1 <= 1, so its end string is reported as not skipped.
                     // With MinSkip -1, every end string is reported as skipped.
-                    if(n.Length <= MinSkip && !vSkipItems[(n[n.GetUpperBound(0)])].IgnoreMaxMin) {
-                        PArray.DecrementArray<Int32>(ref n);
+                    if(vOpenSkips.Length <= MinSkip && !vSkipItems[(vOpenSkips[vOpenSkips.GetUpperBound(0)])].IgnoreMaxMin) {
+                        PArray.DecrementArray<Int32>(ref vOpenSkips);
                         return false;
                     } else {
-                        PArray.DecrementArray<Int32>(ref n);
+                        PArray.DecrementArray<Int32>(ref vOpenSkips);
                         return true;
                     }
                 } else {
-                    Int32 num = FindSkipItemIndex(s, index);
+                    Int32 found = FindSkipItemIndex(s, index);
                     // At depth 0 any start opens a region, whatever its Rank or MaxSkip. Deeper
                     // down, a start opens a region only if its rank is at least the innermost
                     // one's and the depth limit allows it.
-                    if(num >= 0 && (n.Length == 0 || (IsHighRank(num) && IsNotMax(num)))) {
-                        vLastSkipLength = vSkipItems[num].Start.Length;
-                        PArray.IncrementArrayAndSetValue<Int32>(ref n, num);
-                        if(n.Length <= IgnoreMinSkip()) {
+                    if(found >= 0 && (vOpenSkips.Length == 0 || (IsHighRank(found) && IsNotMax(found)))) {
+                        vLastSkipLength = vSkipItems[found].Start.Length;
+                        PArray.IncrementArrayAndSetValue<Int32>(ref vOpenSkips, found);
+                        if(vOpenSkips.Length <= IgnoreMinSkip()) {
                             return false;
                         } else {
                             return true;
@@ -217,7 +217,7 @@ namespace Torralia {
             // Reached when nothing opened or closed here. A start of lower rank, or one blocked by
             // MaxSkip, is treated as plain text inside the current region.
             vLastSkipLength = 1;
-            if(n.Length == 0 || n.Length <= IgnoreMinSkip()) {
+            if(vOpenSkips.Length == 0 || vOpenSkips.Length <= IgnoreMinSkip()) {
                 return false;
             } else {
                 return true;
@@ -235,15 +235,15 @@ namespace Torralia {
         private Int32 FindSkipItemIndex(string s, Int32 index) {
             // The longest start wins, and among equal lengths the first in the array. With "(" and
             // "(*" at "(*x", the second is chosen.
-            Int32 b = -1;
+            Int32 longest = -1;
             for(Int32 i = 0; i < vSkipItems.Length; i++) {
                 if(vSkipItems[i].Start == PString.SafeSubstring(s, index, vSkipItems[i].Start.Length)) {
-                    if(b == -1 || (vSkipItems[b].Start.Length < vSkipItems[i].Start.Length)) {
-                        b = i;
+                    if(longest == -1 || (vSkipItems[longest].Start.Length < vSkipItems[i].Start.Length)) {
+                        longest = i;
                     }
                 }
             }
-            return b;
+            return longest;
         }
         ///<summary>
         ///Determines if any of the IgnoreStrings covers the position.
@@ -253,8 +253,8 @@ namespace Torralia {
                 // Every start position from which this ignore string could still cover index is
                 // tried. Example: a two-character ignore string at index 5 is looked for at 4 and
                 // at 5.
-                for(Int32 i2 = PNum.EnsureAboveZero(index - vIgnoreStrings[i].Length + 1); i2 <= index; i2++) {
-                    if(PString.SafeSubstring(s, i2, vIgnoreStrings[i].Length) == vIgnoreStrings[i]) {
+                for(Int32 start = PNum.EnsureAboveZero(index - vIgnoreStrings[i].Length + 1); start <= index; start++) {
+                    if(PString.SafeSubstring(s, start, vIgnoreStrings[i].Length) == vIgnoreStrings[i]) {
                         return true;
                     }
                 }
@@ -265,15 +265,15 @@ namespace Torralia {
         ///Determines if the SkipItem ranks at least as high as the innermost open one.
         ///</summary>
         private bool IsHighRank(Int32 index) {
-            return vSkipItems[index].Rank >= vSkipItems[n[n.GetUpperBound(0)]].Rank;
+            return vSkipItems[index].Rank >= vSkipItems[vOpenSkips[vOpenSkips.GetUpperBound(0)]].Rank;
         }
         ///<summary>
         ///Determines if another region may be opened without passing MaxSkip.
         ///</summary>
         private bool IsNotMax(Int32 index) {
-            // n.Length is the depth before opening, so with MaxSkip 2 a third nested region is
+            // vOpenSkips.Length is the depth before opening, so with MaxSkip 2 a third nested region is
             // refused unless its item ignores the limits.
-            return (vMaxSkip == -1 || n.Length < vMaxSkip || vSkipItems[index].IgnoreMaxMin);
+            return (vMaxSkip == -1 || vOpenSkips.Length < vMaxSkip || vSkipItems[index].IgnoreMaxMin);
         }
         ///<summary>
         ///Returns the depth up to which regions are not reported as skipped,
@@ -282,11 +282,11 @@ namespace Torralia {
         ///</summary>
         private int IgnoreMinSkip() {
             // With MinSkip -1 the loop does not run and -1 is returned, so every open depth is
-            // reported as skipped. Example: with MinSkip 2 and an IgnoreMaxMin item at n[1], it
+            // reported as skipped. Example: with MinSkip 2 and an IgnoreMaxMin item at vOpenSkips[1], it
             // returns 1, so depths 2 and deeper are reported as skipped.
-            int l = Math.Min(n.Length, vMinSkip);
-            for(int i = 0; i < l; i++) {
-                if(vSkipItems[n[i]].IgnoreMaxMin) {
+            int depth = Math.Min(vOpenSkips.Length, vMinSkip);
+            for(int i = 0; i < depth; i++) {
+                if(vSkipItems[vOpenSkips[i]].IgnoreMaxMin) {
                     return i;
                 }
             }
