@@ -12,15 +12,13 @@ namespace Torralia.IO.Scripting
         {
             // A new array is returned on each call, so a caller changing it does not affect later
             // calls.
-            string[] SaveFormats = new string[]{".ass" };
-            return SaveFormats;
+            return new string[] { ".ass" };
         }
 
 		///<summary>Returns a string array of formats supported by torralia when open.</summary>
 		public static string[] SupportedOpenFormats()
         {
-            string[] SaveFormats = new string[] { ".ass" };
-            return SaveFormats;
+            return new string[] { ".ass" };
         }
 	}
 }

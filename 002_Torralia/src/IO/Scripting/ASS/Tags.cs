@@ -14,14 +14,12 @@ namespace Torralia.IO.Scripting.ASS
 
         static Tags()
         {
-            string[] strArray1 = new string[] { 
+            vTags = new string[] { 
                 @"\1a", @"\2a", @"\3a", @"\4a", @"\1c", @"\2c", @"\3c", @"\4c", @"\a", @"\alpha", @"\an", @"\b", @"\be", @"\bord", @"\c", @"\clip", 
                 @"\fad", @"\fade", @"\fe", @"\fn", @"\fr", @"\frx", @"\fry", @"\frz", @"\fs", @"\fscx", @"\fscy", @"\fsp", @"\i", @"\k", @"\K", @"\kf", 
                 @"\ko", @"\move", @"\org", @"\p", @"\pbo", @"\pos", @"\q", @"\r", @"\s", @"\shad", @"\t", @"\u"
              };
-            vTags = strArray1;
-            string[] strArray2 = new string[] { @"\n", @"\N", @"\h" };
-            vSpecialCharacters = strArray2;
+            vSpecialCharacters = new string[] { @"\n", @"\N", @"\h" };
             // Within each group a longer tag comes before a shorter one sharing its prefix, e.g.
             // \bord before \b and \frx before \fr, presumably so matching picks the longer tag.
             vTagGroups = new TagGroup[] { new TagGroup("Fade", new string[] { @"\fad", @"\fade" }), new TagGroup("Position And Move", new string[] { @"\move", @"\pos" }), new TagGroup("Clip", new string[] { @"\clip" }), new TagGroup("Alignment And Wrapping", new string[] { @"\an", @"\a", @"\q" }), new TagGroup("Style", new string[] { @"\1a&H", @"\2a&H", @"\3a&H", @"\4a&H", @"\1c&H", @"\2c&H", @"\3c&H", @"\4c&H", @"\alpha&H", @"\bord", @"\be", @"\b", @"\c", @"\fe", @"\fn", @"\frx", @"\fry", @"\frz", @"\fr", @"\fscx", @"\fscy", @"\fsp", @"\fs", @"\i", @"\org", @"\r", @"\shad", @"\s", @"\u" }), new TagGroup("Drawing", new string[] { @"\pbo", @"\p" }), new TagGroup("Transition", new string[] { @"\t" }), new TagGroup("Karaoke", KaraokeLine.KTags) };
