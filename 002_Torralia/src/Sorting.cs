@@ -1077,7 +1077,7 @@ namespace Torralia
         private static void ShellSort<T>(ref T[] a, IComparer<T> Comparer)
         {
             // start off increment half way through the array
-            int Increment = (int)(a.Length / 2);
+            int Increment = a.Length / 2;
 
             // we want the increment to reach at least one
             while (0 < Increment)

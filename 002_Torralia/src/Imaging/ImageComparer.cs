@@ -152,8 +152,8 @@ namespace Torralia.Imaging
 				{
 					// Rows are reached through Stride, not through width times pixel size, because
 					// Stride can include padding at the end of each row.
-					byte* P1Pixels = (byte*)((IntPtr)BitmapData1.Scan0 + y * BitmapData1.Stride);
-					byte* P2Pixels = (byte*)((IntPtr)BitmapData2.Scan0 + y * BitmapData2.Stride);
+					byte* P1Pixels = (byte*)(BitmapData1.Scan0 + y * BitmapData1.Stride);
+					byte* P2Pixels = (byte*)(BitmapData2.Scan0 + y * BitmapData2.Stride);
 
 					for (int x = 0; x <= BitmapData1.Width - 1; x += 1)
 					{
@@ -170,8 +170,8 @@ namespace Torralia.Imaging
 			{
 				for (int y = 0; y <= BitmapData1.Height - 1; y += 1)
 				{
-					byte* P1Pixels = (byte*)((IntPtr)BitmapData1.Scan0 + y * BitmapData1.Stride);
-					byte* P2Pixels = (byte*)((IntPtr)BitmapData2.Scan0 + y * BitmapData2.Stride);
+					byte* P1Pixels = (byte*)(BitmapData1.Scan0 + y * BitmapData1.Stride);
+					byte* P2Pixels = (byte*)(BitmapData2.Scan0 + y * BitmapData2.Stride);
 
 					// The start column shifts by one on each row, so samples form a diagonal
 					// pattern. For example, row 0 samples x = 0, 2, 4 and row 1 samples x = 1, 3,
@@ -189,8 +189,8 @@ namespace Torralia.Imaging
 			{
 				for (int y = 0; y <= BitmapData1.Height - 1; y += 1)
 				{
-					byte* P1Pixels = (byte*)((IntPtr)BitmapData1.Scan0 + y * BitmapData1.Stride);
-					byte* P2Pixels = (byte*)((IntPtr)BitmapData2.Scan0 + y * BitmapData2.Stride);
+					byte* P1Pixels = (byte*)(BitmapData1.Scan0 + y * BitmapData1.Stride);
+					byte* P2Pixels = (byte*)(BitmapData2.Scan0 + y * BitmapData2.Stride);
 
 					// The start column cycles through 0, 1, 2 as rows advance, so with step 3 each
 					// column is sampled on every third row.
@@ -207,8 +207,8 @@ namespace Torralia.Imaging
 			{
 				for (int y = 0; y <= BitmapData1.Height - 1; y += 1)
 				{
-					byte* P1Pixels = (byte*)((IntPtr)BitmapData1.Scan0 + y * BitmapData1.Stride);
-					byte* P2Pixels = (byte*)((IntPtr)BitmapData2.Scan0 + y * BitmapData2.Stride);
+					byte* P1Pixels = (byte*)(BitmapData1.Scan0 + y * BitmapData1.Stride);
+					byte* P2Pixels = (byte*)(BitmapData2.Scan0 + y * BitmapData2.Stride);
 
 					for (int x = (y % 4); x <= BitmapData1.Width - 1; x += 4)
 					{

@@ -163,7 +163,7 @@ namespace Torralia.IO.Scripting
 					vMinutes = (byte)(value % 60);
 					// The carry goes through the Hours setter, so an overflow beyond 9 hours
 					// clamps every field to its maximum.
-					Hours = (int)((value - vMinutes) / 60);
+					Hours = (value - vMinutes) / 60;
 				}
 				else
 				{
@@ -191,7 +191,7 @@ namespace Torralia.IO.Scripting
 					vSeconds = (byte)(value % 60);
 					// The carry cascades into Minutes, which carries into Hours. For example, 3725
 					// gives 5 seconds, then 62 minutes, which becomes 1 hour and 2 minutes.
-					Minutes = (int)(value - vSeconds) / 60;
+					Minutes = (value - vSeconds) / 60;
 				}
 				else
 				{
@@ -217,7 +217,7 @@ namespace Torralia.IO.Scripting
 				{
 					vMilliseconds = (ushort)(value % 1000);
 					// 3723004 ms gives 4 ms, then 3723 s, which becomes 1:02:03.004.
-					Seconds = (int)(value - vMilliseconds) / 1000;
+					Seconds = (value - vMilliseconds) / 1000;
 				}
 				else
 				{
@@ -380,14 +380,14 @@ namespace Torralia.IO.Scripting
 
 			if (precision == ScriptTimePrecision.Two_Digits)
 			{
-				milliseconds = (ushort)(time % 100);
+				milliseconds = time % 100;
 				// hours holds the running total of whole seconds here and is reduced step by step
 				// to minutes and then hours.
 				hours = (time - milliseconds) / 100;
 			}
 			else
 			{
-				milliseconds = (ushort)(time % 1000);
+				milliseconds = time % 1000;
 				hours = (time - milliseconds) / 1000;
 			}
 			seconds = hours % 60;

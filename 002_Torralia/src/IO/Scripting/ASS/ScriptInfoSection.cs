@@ -253,7 +253,7 @@ namespace Torralia.IO.Scripting.ASS
 		/// </summary>
 		public override object Clone()
 		{
-			return (ScriptInfoSection)base.Clone();
+			return base.Clone();
 		}
 
 		public override string ToString()

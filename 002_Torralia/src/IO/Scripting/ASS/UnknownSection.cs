@@ -49,7 +49,7 @@ namespace Torralia.IO.Scripting.ASS
 
 		public override object Clone()
 		{
-			return (UnknownSection)base.Clone();
+			return base.Clone();
 		}
 
 		public override string ToString()
