@@ -138,29 +138,29 @@ namespace Torralia.IO.Scripting.ASS
 		/// </summary>
 		public override object Clone()
 		{
-			EventSection @event;
+			EventSection events;
 
-			@event = (EventSection)base.Clone();
-			@event.Clear();
+			events = (EventSection)base.Clone();
+			events.Clear();
 			for(int i=0; i<=vEvents.GetUpperBound(0); i++)
 			{
-				@event.Add((Event)vEvents[i].Clone());
+				events.Add((Event)vEvents[i].Clone());
 			}
-			return @event;
+			return events;
 		}
 
 		public override string ToString()
 		{
-			string @string;
+			string output;
 
-			@string = string.Empty;
-			@string = @string + "[" + Name + "]" + Environment.NewLine;
-			@string = @string + "Format: Layer, Start, End, Style, Actor, MarginL, MarginR, MarginV, Effect, Text" + Environment.NewLine;
+			output = string.Empty;
+			output = output + "[" + Name + "]" + Environment.NewLine;
+			output = output + "Format: Layer, Start, End, Style, Actor, MarginL, MarginR, MarginV, Effect, Text" + Environment.NewLine;
 			for(int i=0; i<=vEvents.GetUpperBound(0); i++)
 			{
-				@string = @string + vEvents[i].ToString() + Environment.NewLine;
+				output = output + vEvents[i].ToString() + Environment.NewLine;
 			}
-			return @string;
+			return output;
 		}
 
 		private Event[] vEvents;

@@ -258,71 +258,71 @@ namespace Torralia.IO.Scripting.ASS
 
 		public override string ToString()
 		{
-			string @string;
+			string output;
 
-			@string = string.Empty;
-			@string = @string + "[" + Name + "]" + Environment.NewLine;
-			@string = @string + Environment.NewLine;
-			@string = @string + "; Advanced Sub Station Alpha script" + Environment.NewLine;
-			@string = @string + "; ----------------------------------" + Environment.NewLine;
-			@string = @string + "; This script has been created with" + Environment.NewLine;
-			@string = @string + "; TORRALIA - Subtitling Framework" + Environment.NewLine;
-			@string = @string + "; http://subtitling.example" + Environment.NewLine;
+			output = string.Empty;
+			output = output + "[" + Name + "]" + Environment.NewLine;
+			output = output + Environment.NewLine;
+			output = output + "; Advanced Sub Station Alpha script" + Environment.NewLine;
+			output = output + "; ----------------------------------" + Environment.NewLine;
+			output = output + "; This script has been created with" + Environment.NewLine;
+			output = output + "; TORRALIA - Subtitling Framework" + Environment.NewLine;
+			output = output + "; http://subtitling.example" + Environment.NewLine;
 			// Comments is only set through its setter; before that it is null, which also differs
 			// from the empty string and enters this branch.
 			if(vComments != string.Empty)
 			{
-				@string = @string + "; ----------------------------------" + Environment.NewLine + vComments;
+				output = output + "; ----------------------------------" + Environment.NewLine + vComments;
 			}
-			@string = @string + Environment.NewLine;
+			output = output + Environment.NewLine;
 			if(vTitle != string.Empty)
 			{
-				@string = @string + "Title: " + vTitle + Environment.NewLine;
+				output = output + "Title: " + vTitle + Environment.NewLine;
 			}
 			if (vOriginalScript != string.Empty)
 			{
-				@string = @string + "Original Script: " + vOriginalScript + Environment.NewLine;
+				output = output + "Original Script: " + vOriginalScript + Environment.NewLine;
 			}
 			if (vOriginalTranslation != string.Empty)
 			{
-				@string = @string + "Original Translation: " + vOriginalTranslation + Environment.NewLine;
+				output = output + "Original Translation: " + vOriginalTranslation + Environment.NewLine;
 			}
 			if (vOriginalEditing != string.Empty)
 			{
-				@string = @string + "Original Editing: " + vOriginalEditing + Environment.NewLine;
+				output = output + "Original Editing: " + vOriginalEditing + Environment.NewLine;
 			}
 			if (vOriginalTiming != string.Empty)
 			{
-				@string = @string + "Original Timing: " + vOriginalTiming + Environment.NewLine;
+				output = output + "Original Timing: " + vOriginalTiming + Environment.NewLine;
 			}
 			if (vSynchPoint != string.Empty)
 			{
-				@string = @string + "Synch Point: " + vSynchPoint + Environment.NewLine;
+				output = output + "Synch Point: " + vSynchPoint + Environment.NewLine;
 			}
 			if (vScriptUpdatedBy != string.Empty)
 			{
-				@string = @string + "Script Updated By: " + vScriptUpdatedBy + Environment.NewLine;
+				output = output + "Script Updated By: " + vScriptUpdatedBy + Environment.NewLine;
 			}
 			if (vUpdateDetails != string.Empty)
 			{
-				@string = @string + "Update Details: " + vUpdateDetails + Environment.NewLine;
+				output = output + "Update Details: " + vUpdateDetails + Environment.NewLine;
 			}
 			if (vScriptType != string.Empty)
 			{
-				@string = @string + "ScriptType: " + vScriptType + Environment.NewLine;
+				output = output + "ScriptType: " + vScriptType + Environment.NewLine;
 			}
 			// These three are always written, while empty string keys are left out.
-			@string = @string + "PlayResX: " + vPlayResX.ToString() + Environment.NewLine;
-			@string = @string + "PlayResY: " + vPlayResY.ToString() + Environment.NewLine;
-			@string = @string + "WrapStyle: " + vWrapStyle.ToString() + Environment.NewLine;
+			output = output + "PlayResX: " + vPlayResX.ToString() + Environment.NewLine;
+			output = output + "PlayResY: " + vPlayResY.ToString() + Environment.NewLine;
+			output = output + "WrapStyle: " + vWrapStyle.ToString() + Environment.NewLine;
 			if(vUnknown.Length != 0)
 			{
 				for(int i=0; i<=vUnknown.GetUpperBound(0); i++)
 				{
-					@string = @string + vUnknown[i] + Environment.NewLine;
+					output = output + vUnknown[i] + Environment.NewLine;
 				}
 			}
-			return @string;
+			return output;
 		}
 
 		private string vTitle;

@@ -172,16 +172,16 @@ namespace Torralia.IO.Scripting.ASS
 
 		public override string ToString()
 		{
-			string @string;
+			string output;
 
-			@string = string.Empty;
-			@string = @string + "[" + Name + "]" + Environment.NewLine;
-			@string = @string + "Format: Name, Fontname, Fontsize, PrimaryColour, SecondaryColour, OutlineColour, BackColour, Bold, Italic, Underline, StrikeOut, ScaleX, ScaleY, Spacing, Angle, BorderStyle, Outline, Shadow, Alignment, MarginL, MarginR, MarginV, Encoding" + Environment.NewLine;
+			output = string.Empty;
+			output = output + "[" + Name + "]" + Environment.NewLine;
+			output = output + "Format: Name, Fontname, Fontsize, PrimaryColour, SecondaryColour, OutlineColour, BackColour, Bold, Italic, Underline, StrikeOut, ScaleX, ScaleY, Spacing, Angle, BorderStyle, Outline, Shadow, Alignment, MarginL, MarginR, MarginV, Encoding" + Environment.NewLine;
 			for(int i=0; i<=vStyles.GetUpperBound(0); i++)
 			{
-				@string = @string + vStyles[i].ToString() + Environment.NewLine;
+				output = output + vStyles[i].ToString() + Environment.NewLine;
 			}
-			return @string;
+			return output;
 		}
 
 		private Style[] vStyles;

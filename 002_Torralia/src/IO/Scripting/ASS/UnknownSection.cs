@@ -54,12 +54,12 @@ namespace Torralia.IO.Scripting.ASS
 
 		public override string ToString()
 		{
-			string @string;
+			string output;
 
-			@string = string.Empty;
-			@string = @string + "[" + Name + "]" + Environment.NewLine;
-			@string = @string + vLines;
-			return @string;
+			output = string.Empty;
+			output = output + "[" + Name + "]" + Environment.NewLine;
+			output = output + vLines;
+			return output;
 		}
 
 		private string vLines;
