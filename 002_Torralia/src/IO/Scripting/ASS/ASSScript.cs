@@ -75,9 +75,9 @@ namespace Torralia.IO.Scripting.ASS
             {
                 me.KnownSections[i] = (Section) this.vKnownSections[i].Clone();
             }
-            for (int x = 0; x <= this.vUnknownSections.GetUpperBound(0); x++)
+            for (int i = 0; i <= this.vUnknownSections.GetUpperBound(0); i++)
             {
-                me.UnknownSections[x] = (UnknownSection) this.vUnknownSections[x].Clone();
+                me.UnknownSections[i] = (UnknownSection) this.vUnknownSections[i].Clone();
             }
             return me;
         }
@@ -162,7 +162,7 @@ namespace Torralia.IO.Scripting.ASS
                     }
                     else if (currentSection != string.Empty)
                     {
-                        if (currentSection == "Script Info")
+                        if (currentSection == S_SCRIPT_INFO)
                         {
                             for (int i = 1; i <= emptyLines; i++)
                             {
@@ -170,17 +170,17 @@ namespace Torralia.IO.Scripting.ASS
                             }
                             this.vScriptInfo.ReadSection(line);
                         }
-                        else if (currentSection == "V4+ Styles")
+                        else if (currentSection == S_V4_STYLES)
                         {
-                            for (int x = 1; x <= emptyLines; x++)
+                            for (int i = 1; i <= emptyLines; i++)
                             {
                                 this.vStyles.ReadSection("");
                             }
                             this.vStyles.ReadSection(line);
                         }
-                        else if (currentSection == "Events")
+                        else if (currentSection == S_EVENTS)
                         {
-                            for (int z = 1; z <= emptyLines; z++)
+                            for (int i = 1; i <= emptyLines; i++)
                             {
                                 this.vEvents.ReadSection("");
                             }
@@ -193,7 +193,7 @@ namespace Torralia.IO.Scripting.ASS
                             int sectionIndex = this.GetKnownSection(currentSection);
                             if (sectionIndex != -1)
                             {
-                                for (int a = 1; a <= emptyLines; a++)
+                                for (int i = 1; i <= emptyLines; i++)
                                 {
                                     this.vKnownSections[sectionIndex].ReadSection("");
                                 }
@@ -204,7 +204,7 @@ namespace Torralia.IO.Scripting.ASS
                                 // Any other name becomes an unknown section, created on first use,
                                 // so its lines survive a round trip.
                                 sectionIndex = this.GetUnknownSection(currentSection);
-                                for (int b = 1; b <= emptyLines; b++)
+                                for (int i = 1; i <= emptyLines; i++)
                                 {
                                     this.vUnknownSections[sectionIndex].ReadSection("");
                                 }
@@ -268,12 +268,12 @@ namespace Torralia.IO.Scripting.ASS
                     this.vKnownSections[i].WriteSection(writer);
                 }
             }
-            for (int x = 0; x <= this.vUnknownSections.GetUpperBound(0); x++)
+            for (int i = 0; i <= this.vUnknownSections.GetUpperBound(0); i++)
             {
-                if (!this.vUnknownSections[x].Empty())
+                if (!this.vUnknownSections[i].Empty())
                 {
                     writer.WriteLine();
-                    this.vUnknownSections[x].WriteSection(writer);
+                    this.vUnknownSections[i].WriteSection(writer);
                 }
             }
             writer.Close();
@@ -290,11 +290,11 @@ namespace Torralia.IO.Scripting.ASS
                     output = output + Environment.NewLine + this.vKnownSections[i].ToString();
                 }
             }
-            for (int x = 0; x <= this.vUnknownSections.GetUpperBound(0); x++)
+            for (int i = 0; i <= this.vUnknownSections.GetUpperBound(0); i++)
             {
-                if (!this.vUnknownSections[x].Empty())
+                if (!this.vUnknownSections[i].Empty())
                 {
-                    output = output + Environment.NewLine + this.vUnknownSections[x].ToString();
+                    output = output + Environment.NewLine + this.vUnknownSections[i].ToString();
                 }
             }
             return output;

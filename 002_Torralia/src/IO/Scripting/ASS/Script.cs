@@ -223,7 +223,7 @@ namespace Torralia.IO.Scripting.ASS
                     return i;
             // Appends one slot; a name not found always grows the array, so this method never
             // returns -1.
-            PArray.IncrementArray<UnknownSection>(ref vUnknownSections); ;
+            PArray.IncrementArray<UnknownSection>(ref vUnknownSections);
             vUnknownSections[vUnknownSections.GetUpperBound(0)] = new UnknownSection(Name);
             return vUnknownSections.GetUpperBound(0);
         }
