@@ -286,8 +286,8 @@ namespace Torralia.IO.Scripting.ASS
                     return 0;
                 int TotalTime = 0;
                 if (vTimings.Length != 0)
-                    for (int i = Math.Min(Syllable, vTimings.GetUpperBound(0)), conter=0 ; conter <= i; ++conter)
-                        TotalTime += vTimings[conter].Time;
+                    for (int i = Math.Min(Syllable, vTimings.GetUpperBound(0)), counter=0 ; counter <= i; ++counter)
+                        TotalTime += vTimings[counter].Time;
                 return TotalTime;
             }
 
@@ -406,46 +406,46 @@ namespace Torralia.IO.Scripting.ASS
                 // skips all of them.
                 SkipIndex.AddIgnoreString(Tags.SpecialCharacters[0]);
                 SkipIndex.AddIgnoreString(Tags.SpecialCharacters[1]);
-                bool Truth = false;
+                bool StartFound = false;
                 int Start = 0;
-                int i2 = 0;
+                int CharacterIndex = 0;
                 for (int i = 0; i < vSyllable.Length; ++i)
                 {
                     if (SkipIndex.Skip(vSyllable, i) == true)
                     {
                         // Tags after the last character are included in that character's result.
-                        if (i == vSyllable.Length - 1 && i2 == index)
+                        if (i == vSyllable.Length - 1 && CharacterIndex == index)
                             return vSyllable.Substring(Start);
                         else
                         {
-                            if (Truth == false && i2 == index)
+                            if (StartFound == false && CharacterIndex == index)
                             {
                                 Start = i;
-                                Truth = true;
+                                StartFound = true;
                             }
                         }
                     }
                     else if (PString.SafeSubstring(vSyllable,i,2) == @"\h")
                     {
-                        Truth = false;
-                        if (i2 == index)
+                        StartFound = false;
+                        if (CharacterIndex == index)
                             return vSyllable.Substring(Start, (i - Start) + 2);
                         else
                         {
                             Start = i+2;
                             ++i;
-                            ++i2;
+                            ++CharacterIndex;
                         }
                     }
                     else
                     {
-                        Truth = false;
-                        if (i2 == index)
+                        StartFound = false;
+                        if (CharacterIndex == index)
                             return vSyllable.Substring(Start, (i - Start) + 1);
                         else
                         {
                             Start = i + 1;
-                            ++i2;
+                            ++CharacterIndex;
                         }
                     }
                 }

@@ -241,18 +241,18 @@ namespace Torralia.IO.Scripting.ASS
 
 			// Brace blocks and the script's special characters are skipped, so a timing tag is
 			// never placed inside an override block or inside an escape sequence.
-			SkipStringStream SSS = new SkipStringStream(new SkipItem("{", "}"));
+			SkipStringStream skip = new SkipStringStream(new SkipItem("{", "}"));
 
 			for (int c = 0; c < Tags.SpecialCharacters.Length; c ++)
 			{
-				SSS.AddIgnoreString(Tags.SpecialCharacters[c]);
+				skip.AddIgnoreString(Tags.SpecialCharacters[c]);
 			}
 
 			if (divideMode == KaraokeDivideMode.Character)
 			{
 				for (int c = 0; c < line.Length; c ++)
 				{
-					if (!SSS.Skip(line, c))
+					if (!skip.Skip(line, c))
 						returnVal += "{\\k1}" + PString.CharAt(line, c);
 					else
 						returnVal += PString.CharAt(line, c);
@@ -262,7 +262,7 @@ namespace Torralia.IO.Scripting.ASS
 			{
 				for (int c = 0; c < line.Length; c ++)
 				{
-					if (!SSS.Skip(line, c))
+					if (!skip.Skip(line, c))
 					{
 						if (char.IsWhiteSpace(line, c))
 							returnVal += PString.CharAt(line, c);
@@ -280,7 +280,7 @@ namespace Torralia.IO.Scripting.ASS
 				// splits words just as a space does.
 				PArray.Concat(ref specialCharacters, PString.WhiteSpace);
 
-				string[] lineArray = PString.SplitString(line, specialCharacters, SSS, TorraliaStringSplitOptions.KeepDelimiter);
+				string[] lineArray = PString.SplitString(line, specialCharacters, skip, TorraliaStringSplitOptions.KeepDelimiter);
 				for (int c = 0; c <= lineArray.GetUpperBound(0); c ++)
 				{
 					returnVal += "{\\k1}" + lineArray[c];
@@ -297,18 +297,18 @@ namespace Torralia.IO.Scripting.ASS
 			line = Tags.RemoveTags(line, TagType.Karaoke);
 			string returnVal = "";
 
-			SkipStringStream SSS = new SkipStringStream(new SkipItem("{", "}"));
+			SkipStringStream skip = new SkipStringStream(new SkipItem("{", "}"));
 
 			for (int c = 0; c < Tags.SpecialCharacters.Length; c ++)
 			{
-				SSS.AddIgnoreString(Tags.SpecialCharacters[c]);
+				skip.AddIgnoreString(Tags.SpecialCharacters[c]);
 			}
 
 			if (divideMode == KaraokeDivideMode.Character)
 			{
 				for (int c = 0; c < line.Length; c ++)
 				{
-					if (!SSS.Skip(line, c))
+					if (!skip.Skip(line, c))
 						returnVal += "{\\k" + time.ToString() + "}" + PString.CharAt(line, c);
 					else
 						returnVal += PString.CharAt(line, c);
@@ -318,7 +318,7 @@ namespace Torralia.IO.Scripting.ASS
 			{
 				for (int c = 0; c < line.Length; c ++)
 				{
-					if (!SSS.Skip(line, c))
+					if (!skip.Skip(line, c))
 					{
 						if (char.IsWhiteSpace(line, c))
 							returnVal += PString.CharAt(line, c);
@@ -333,7 +333,7 @@ namespace Torralia.IO.Scripting.ASS
 			{
 				// Unlike the untimed overload, this one splits on whitespace only; special
 				// characters stay inside the words.
-				string[] lineArray = PString.SplitString(line, PString.WhiteSpace, SSS, TorraliaStringSplitOptions.KeepDelimiter);
+				string[] lineArray = PString.SplitString(line, PString.WhiteSpace, skip, TorraliaStringSplitOptions.KeepDelimiter);
 				for (int c = 0; c <= lineArray.GetUpperBound(0); c ++)
 				{
 					returnVal += "{\\k" + time.ToString() + "}" + lineArray[c];
@@ -359,21 +359,21 @@ namespace Torralia.IO.Scripting.ASS
 			if (availableTime < 0)
 				throw new ArgumentOutOfRangeException("startTime", "The start time is greater then the end time.");
 
-			SkipStringStream SSS = new SkipStringStream(new SkipItem("{", "}"));
+			SkipStringStream skip = new SkipStringStream(new SkipItem("{", "}"));
 			for (int i = 0; i <= Tags.SpecialCharacters.GetUpperBound(0); i ++)
-				SSS.AddIgnoreString(Tags.SpecialCharacters[i]);
+				skip.AddIgnoreString(Tags.SpecialCharacters[i]);
 
 			// The total length excludes whitespace, tags and special characters, so that only
 			// visible characters share the time. A line with no such characters gets times of 0.
-			int lenTagFree = PString.SkipLength(PString.RemoveWhiteSpace(line), SSS);
+			int lenTagFree = PString.SkipLength(PString.RemoveWhiteSpace(line), skip);
 
-			string[] syllables = PString.SplitString(line, PString.WhiteSpace, SSS, TorraliaStringSplitOptions.AddDelimiterToArray);
+			string[] syllables = PString.SplitString(line, PString.WhiteSpace, skip, TorraliaStringSplitOptions.AddDelimiterToArray);
 			string returnStr = "";
 			// Steps by 2 because AddDelimiterToArray puts each delimiter at the odd index after
 			// its syllable.
 			for (int i = 0; i <= syllables.GetUpperBound(0); i = i + 2)
 			{
-				int syllableLength = PString.SkipLength(syllables[i], SSS);
+				int syllableLength = PString.SkipLength(syllables[i], skip);
 
 				// take the syllable length ratio & multiply by the available time
 				// if syllableLength = 3; lenTagFree = 12; availableTime = 5
@@ -407,16 +407,16 @@ namespace Torralia.IO.Scripting.ASS
 		{
 			// MemberwiseClone shares the timings array, so a new array is made and each timing is
 			// cloned into it.
-			KaraokeLine KL = (KaraokeLine)MemberwiseClone();
+			KaraokeLine copy = (KaraokeLine)MemberwiseClone();
 
-			KL.Timings = new KaraokeTiming[vTimings.Length];
+			copy.Timings = new KaraokeTiming[vTimings.Length];
 
 			for (int i = 0; i <= vTimings.GetUpperBound(0); i ++)
 			{
-				KL.Timings[i] = (KaraokeTiming)vTimings[i].Clone();
+				copy.Timings[i] = (KaraokeTiming)vTimings[i].Clone();
 			}
 
-			return KL;
+			return copy;
 		}
 		#endregion
 	}

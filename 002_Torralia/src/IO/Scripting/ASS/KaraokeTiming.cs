@@ -101,18 +101,18 @@ namespace Torralia.IO.Scripting.ASS
 					return string.Empty;
 			}
 
-			SkipStringStream SSS = new SkipStringStream(new SkipItem("{", "}"));
+			SkipStringStream skip = new SkipStringStream(new SkipItem("{", "}"));
 			// Only the first two special characters are ignored here, unlike the karaoke-line
 			// helpers, which ignore all of them.
-			SSS.AddIgnoreString(Tags.SpecialCharacters[0]);
-			SSS.AddIgnoreString(Tags.SpecialCharacters[1]);
+			skip.AddIgnoreString(Tags.SpecialCharacters[0]);
+			skip.AddIgnoreString(Tags.SpecialCharacters[1]);
 
-			bool lookingForStart = false;
+			bool startFound = false;
 			int startIndex = 0;
 			int characterIndex = 0;
 			for (int c = 0; c < vSyllable.Length; c ++)
 			{
-				if (SSS.Skip(vSyllable, c))
+				if (skip.Skip(vSyllable, c))
 				{
 					// Skipped text, such as tags, that comes right before the wanted character is
 					// kept with it. Skipped text at the end of the syllable joins the last
@@ -121,15 +121,15 @@ namespace Torralia.IO.Scripting.ASS
 					{
 						return vSyllable.Substring(startIndex);
 					}
-					else if (!lookingForStart && characterIndex == index)
+					else if (!startFound && characterIndex == index)
 					{
 						startIndex = c;
-						lookingForStart = true;
+						startFound = true;
 					}
 				}
 				else if (PString.SafeSubstring(vSyllable, c, 2) == "\\h")
 				{
-					lookingForStart = false;
+					startFound = false;
 					if (characterIndex == index)
 						return vSyllable.Substring(startIndex, c - startIndex + 2);
 
@@ -139,7 +139,7 @@ namespace Torralia.IO.Scripting.ASS
 				}
 				else
 				{
-					lookingForStart = false;
+					startFound = false;
 					if (characterIndex == index)
 						return vSyllable.Substring(startIndex, c - startIndex + 1);
 
