@@ -840,7 +840,7 @@ namespace Torralia
             // than the pivot and everything after it is no smaller, so this slot is the pivot's
             // final place.
             a[Left] = Pivot;
-            int Parition = Left;
+            int Partition = Left;
             // The range bounds are restored from the copies because Left and Right were consumed
             // by the scans.
             Left = LeftCopy;
@@ -848,13 +848,13 @@ namespace Torralia
 
             // Each side is recursed into only when it holds at least one item. For example, with
             // range 0..4 and the pivot landing at 0, only 1..4 is sorted next.
-            if (Left < Parition)
+            if (Left < Partition)
             {
-                Sorting.QuickSortRecursion<T>(ref a, Left, (Parition - 1), Compare);
+                Sorting.QuickSortRecursion<T>(ref a, Left, (Partition - 1), Compare);
             }
-            if (Right > Parition)
+            if (Right > Partition)
             {
-                Sorting.QuickSortRecursion<T>(ref a, (Parition + 1), Right, Compare);
+                Sorting.QuickSortRecursion<T>(ref a, (Partition + 1), Right, Compare);
             }
         }
 
@@ -901,17 +901,17 @@ namespace Torralia
             }
             // The pivot is written into the single slot both scans stopped at.
             a[Left] = Pivot;
-            int Parition = Left;
+            int Partition = Left;
             Left = LeftCopy;
             Right = RightCopy;
 
-            if (Left < Parition)
+            if (Left < Partition)
             {
-                Sorting.QuickSortRecursion<T>(ref a, Left, (Parition - 1), Comparer);
+                Sorting.QuickSortRecursion<T>(ref a, Left, (Partition - 1), Comparer);
             }
-            if (Right > Parition)
+            if (Right > Partition)
             {
-                Sorting.QuickSortRecursion<T>(ref a, (Parition + 1), Right, Comparer);
+                Sorting.QuickSortRecursion<T>(ref a, (Partition + 1), Right, Comparer);
             }
         }
 
