@@ -51,12 +51,12 @@ namespace Torralia.Tests
 			// A DLL that is no assembly is skipped.
 			File.WriteAllText(Path.Combine(vFolder, "plugins", "native.dll"), "not an assembly");
 			LoadPlugins("plugins");
-			Assert.Single(PluginServices.SelectionPlugins);
-			Assert.Equal("Karaoke Maker 3 Section Plugin", PluginServices.SelectionPlugins[0].Instance.Info.Name);
-			Assert.Equal("KM3 Script", PluginServices.SelectionPlugins[0].Instance.SectionName);
-			Assert.EndsWith("KM3.dll", PluginServices.SelectionPlugins[0].AssemblyPath);
+			Assert.Single(PluginServices.SectionPlugins);
+			Assert.Equal("Karaoke Maker 3 Section Plugin", PluginServices.SectionPlugins[0].Instance.Info.Name);
+			Assert.Equal("KM3 Script", PluginServices.SectionPlugins[0].Instance.SectionName);
+			Assert.EndsWith("KM3.dll", PluginServices.SectionPlugins[0].AssemblyPath);
 			LoadPlugins("plugins");
-			Assert.Single(PluginServices.SelectionPlugins);
+			Assert.Single(PluginServices.SectionPlugins);
 		}
 
 		[Fact]
@@ -92,7 +92,7 @@ namespace Torralia.Tests
 		public void WithoutThePluginTheSectionStaysUnknown()
 		{
 			LoadPlugins("none");
-			Assert.Empty(PluginServices.SelectionPlugins);
+			Assert.Empty(PluginServices.SectionPlugins);
 			Script script = new Script(Path.Combine(vFolder, "in.ass"));
 			Assert.Empty(script.KnownSections);
 			Assert.Equal("KM3 Script", script.UnknownSections[0].Name);

@@ -37,7 +37,7 @@ namespace Torralia.Plugins
 			}
 		}
 
-		public static PluginServices.SectionPlugin[] SelectionPlugins{
+		public static PluginServices.SectionPlugin[] SectionPlugins{
 			get { return vSectionPlugins; }
 		}
 

@@ -52,11 +52,11 @@ namespace Torralia.IO.Scripting.ASS
         {
             // Every matching plugin adds its section, so a name offered by two plugins is added
             // twice; TryAddKnownSectionFromPlugin stops at the first match.
-            for (int i = 0; i <= PluginServices.SelectionPlugins.GetUpperBound(0); i++)
+            for (int i = 0; i <= PluginServices.SectionPlugins.GetUpperBound(0); i++)
             {
-                if (name == PluginServices.SelectionPlugins[i].Instance.SectionName)
+                if (name == PluginServices.SectionPlugins[i].Instance.SectionName)
                 {
-                    this.AddKnownSection(PluginServices.SelectionPlugins[i].Instance.Section);
+                    this.AddKnownSection(PluginServices.SectionPlugins[i].Instance.Section);
                 }
             }
         }
@@ -305,13 +305,13 @@ namespace Torralia.IO.Scripting.ASS
         /// </summary>
         public bool TryAddKnownSectionFromPlugin(string name)
         {
-            if (PluginServices.SelectionPlugins.Length != 0)
+            if (PluginServices.SectionPlugins.Length != 0)
             {
-                for (int i = 0; i <= PluginServices.SelectionPlugins.GetUpperBound(0); i++)
+                for (int i = 0; i <= PluginServices.SectionPlugins.GetUpperBound(0); i++)
                 {
-                    if (name == PluginServices.SelectionPlugins[i].Instance.SectionName)
+                    if (name == PluginServices.SectionPlugins[i].Instance.SectionName)
                     {
-                        this.AddKnownSection(PluginServices.SelectionPlugins[i].Instance.Section);
+                        this.AddKnownSection(PluginServices.SectionPlugins[i].Instance.Section);
                         return true;
                     }
                 }

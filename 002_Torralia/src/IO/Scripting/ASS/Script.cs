@@ -204,13 +204,13 @@ namespace Torralia.IO.Scripting.ASS
 
         private bool TrySectionPlugin(string Name)
         {
-            if (PluginServices.SelectionPlugins.Length != 0)
-                for (int i = 0; i <= PluginServices.SelectionPlugins.GetUpperBound(0); ++i)
-                    if (Name == PluginServices.SelectionPlugins[i].Instance.SectionName)
+            if (PluginServices.SectionPlugins.Length != 0)
+                for (int i = 0; i <= PluginServices.SectionPlugins.GetUpperBound(0); ++i)
+                    if (Name == PluginServices.SectionPlugins[i].Instance.SectionName)
                     {
                         // The plugin's Section instance itself is stored, not a copy, so two
                         // scripts that load the same plugin section share one object.
-                        AddKnownSection(PluginServices.SelectionPlugins[i].Instance.Section);
+                        AddKnownSection(PluginServices.SectionPlugins[i].Instance.Section);
                         return true;
                     }
             return false;
@@ -263,10 +263,10 @@ namespace Torralia.IO.Scripting.ASS
         {
             // Unlike the Try version, this adds a section for every plugin whose name matches, so
             // duplicate names add duplicate sections.
-            for (int i = 0; i <= PluginServices.SelectionPlugins.GetUpperBound(0); ++i)
+            for (int i = 0; i <= PluginServices.SectionPlugins.GetUpperBound(0); ++i)
             {
-                if (Name == PluginServices.SelectionPlugins[i].Instance.SectionName)
-                    AddKnownSection(PluginServices.SelectionPlugins[i].Instance.Section);
+                if (Name == PluginServices.SectionPlugins[i].Instance.SectionName)
+                    AddKnownSection(PluginServices.SectionPlugins[i].Instance.Section);
             }
         }
 
@@ -277,13 +277,13 @@ namespace Torralia.IO.Scripting.ASS
         /// <returns>Boolean. True if the KnownSection was added, false if it was not.</returns>
         public bool TryAddKnownSectionFromPlugin(string Name)
         {
-            if (PluginServices.SelectionPlugins.Length != 0)
+            if (PluginServices.SectionPlugins.Length != 0)
             {
-                for (int i = 0; i <= PluginServices.SelectionPlugins.GetUpperBound(0); ++i)
+                for (int i = 0; i <= PluginServices.SectionPlugins.GetUpperBound(0); ++i)
                 {
-                    if (Name == PluginServices.SelectionPlugins[i].Instance.SectionName)
+                    if (Name == PluginServices.SectionPlugins[i].Instance.SectionName)
                     {
-                        AddKnownSection(PluginServices.SelectionPlugins[i].Instance.Section);
+                        AddKnownSection(PluginServices.SectionPlugins[i].Instance.Section);
                         return true;
                     }
                 }
