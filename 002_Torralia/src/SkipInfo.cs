@@ -13,9 +13,9 @@ namespace Torralia
 		/// <summary>
 		/// Constructor which sets Start and End, Rank and whether or not it ignores the maximum and minimum range values.
 		/// </summary>
-		/// <param name="Start">The tree node number of the root of the subtree that a search skips over.</param>
-		/// <param name="End">The tree node number of the last node in the subtree that a search skips over.</param>
-		/// <param name="Rank">The rank of the node that a search skips over, generally used in conjunction with Start.</param>
+		/// <param name="Start">The string that opens a skipped region.</param>
+		/// <param name="End">The string that closes a skipped region.</param>
+		/// <param name="Rank">The rank of the region; a region opens inside another only if its rank is at least as high.</param>
 		/// <param name="IgnoreMaxMin">If ignoring the maximum and minimum range values or not.</param>
 		public SkipInfo(string Start, string End, int Rank, bool IgnoreMaxMin)
 		{
@@ -28,9 +28,9 @@ namespace Torralia
 		/// <summary>
 		/// Constructor which sets Start, End and Rank. It doesn't ignore the maximum and minimum range values.
 		/// </summary>
-		/// <param name="Start">The tree node number of the root of the subtree that a search skips over.</param>
-		/// <param name="End">The tree node number of the last node in the subtree that a search skips over.</param>
-		/// <param name="Rank">The rank of the node that a search skips over, generally used in conjunction with Start.</param>
+		/// <param name="Start">The string that opens a skipped region.</param>
+		/// <param name="End">The string that closes a skipped region.</param>
+		/// <param name="Rank">The rank of the region; a region opens inside another only if its rank is at least as high.</param>
 		public SkipInfo(string Start, string End, int Rank)
 		{
 			vStart = Start;
@@ -42,8 +42,8 @@ namespace Torralia
 		/// <summary>
 		/// Constructor which sets Start and End and whether or not it ignores the maximum and minimum range values.
 		/// </summary>
-		/// <param name="Start">The tree node number of the root of the subtree that a search skips over.</param>
-		/// <param name="End">The tree node number of the last node in the subtree that a search skips over.</param>
+		/// <param name="Start">The string that opens a skipped region.</param>
+		/// <param name="End">The string that closes a skipped region.</param>
 		/// <param name="IgnoreMaxMin">If ignoring the maximum and minimum range values or not.</param>
 		public SkipInfo(string Start, string End, bool IgnoreMaxMin)
 		{
@@ -56,8 +56,8 @@ namespace Torralia
 		/// <summary>
 		/// Constructor which sets Start and End.
 		/// </summary>
-		/// <param name="Start">The tree node number of the root of the subtree that a search skips over.</param>
-		/// <param name="End">The tree node number of the last node in the subtree that a search skips over.</param>
+		/// <param name="Start">The string that opens a skipped region.</param>
+		/// <param name="End">The string that closes a skipped region.</param>
 		public SkipInfo(string Start, string End)
 		{
 			vStart = Start;
@@ -112,7 +112,7 @@ namespace Torralia
 		}
 		
 		/// <summary>
-		/// Start property which gets or sets the menorah tree order for the root node of the subtree that a search skips over. For example, if a search moves left from node 01001, that means it skips the subtree rooted at 0100 so this should be set to 0100.
+		/// Gets or sets the string that opens a skipped region.
 		/// </summary>
 		public string Start
 		{
@@ -127,7 +127,7 @@ namespace Torralia
 		}
 		
 		/// <summary>
-		/// End property which gets or sets the menorah tree order for the last node in the subtree that a search skips over.
+		/// Gets or sets the string that closes a skipped region.
 		/// </summary>
 		public string End
 		{
@@ -142,7 +142,7 @@ namespace Torralia
 		}
 		
 		/// <summary>
-		/// The rank which is generally the rank of the node in the Start property.
+		/// Gets or sets the rank of the region.
 		/// </summary>
 		public int Rank
 		{

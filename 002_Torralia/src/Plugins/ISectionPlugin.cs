@@ -3,7 +3,7 @@ namespace Torralia.Plugins
     using Torralia.IO.Scripting.ASS;
 
     /// <summary>
-    /// Defines a plugin that produces a custom section for an <see cref="Document"/>.
+    /// Defines a plugin that produces a custom section for a <see cref="Script"/>.
     /// </summary>
     public interface ISectionPlugin
     {
@@ -13,7 +13,7 @@ namespace Torralia.Plugins
         Section Section { get; }
 
         /// <summary>
-        /// Gets the name of the section in the document, if applicable.
+        /// Gets the name of the section in the script, if applicable.
         /// </summary>
         string SectionName { get; }
 

@@ -9,7 +9,7 @@ namespace Torralia.IO.Scripting.ASS
 		Dialogue = 0,
 		///<summary>Represents an ASS 'Comment: ' line.</summary>
 		Comment = 1,
-		///<summary>Represents an ASS 'Remark: ' line.</summary>
+		///<summary>Represents an ASS ';' remark line.</summary>
 		Remark = 2,
 		///<summary>Represents a blank line with no prefix.</summary>
 		Space = 3
