@@ -83,7 +83,7 @@ namespace Torralia.IO.Scripting.ASS
 			get {return LineNoTagsOrSpecialCharacters.Length;}
 		}
 		/// <summary>
-		/// Returns an array of the getKaraoke tags.
+		/// Returns an array of the karaoke tags.
 		/// </summary>
 		public static string[] KTags
 		{
