@@ -1776,7 +1776,7 @@ namespace Torralia.Automation
                         if (double.TryParse(s[0], out i))
                         {
                             // Converts degrees to radians (multiplies by pi/180).
-                            i *= 0.017453292519943295;
+                            i *= Math.PI / 180;
                             return Math.Cos(i).ToString();
                         }
                         else throw new km3Exception(3, Tag, 1, "Cosine(string Tag)", Errors.ImplicitStringToDecimal);
@@ -2077,7 +2077,7 @@ namespace Torralia.Automation
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
                                 // Each loop stops with an error after 50000 iterations.
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2086,7 +2086,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2095,7 +2095,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2104,7 +2104,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2116,7 +2116,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2125,7 +2125,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2134,7 +2134,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2143,7 +2143,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2155,7 +2155,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2164,7 +2164,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2173,7 +2173,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2182,7 +2182,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2194,7 +2194,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2203,7 +2203,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2212,7 +2212,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2221,7 +2221,7 @@ namespace Torralia.Automation
                             {
                                 vVariables[index].Value = x.ToString();
                                 NewLine += ReadTags(loop);
-                                f++; if (f == 50000) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
+                                f++; if (f == Errors.INFINITE_LOOP_COUNT) throw new km3Exception(10, Tag, "For(string Tag)", Errors.InfiniteLoop);
                                 k = int.Parse(ReadTags(a));
                                 j = int.Parse(ReadTags(incby));
                             }
@@ -2775,7 +2775,7 @@ namespace Torralia.Automation
                         double i;
                         if (double.TryParse(s[0], out i))
                         {
-                            i *= 0.017453292519943295;
+                            i *= Math.PI / 180;
                             return Math.Sin(i).ToString();
                         }
                         else throw new km3Exception(30, Tag, 1, "Sine(string Tag)", Errors.ImplicitStringToDecimal);
@@ -3202,7 +3202,7 @@ namespace Torralia.Automation
                         double i;
                         if (double.TryParse(s[0], out i))
                         {
-                            i *= 0.017453292519943295;
+                            i *= Math.PI / 180;
                             return Math.Tan(i).ToString();
                         }
                         else throw new km3Exception(35, Tag, 1, "Tan(string Tag)", Errors.ImplicitStringToDecimal);
