@@ -352,7 +352,7 @@ namespace Torralia.Automation
             Tags[14] = new Tag("if", TagType.None, TagMethods.If);
             Tags[15] = new Tag("substr", TagType.String, TagMethods.SubString);
             Tags[16] = new Tag("len", TagType.Integer, TagMethods.Length);
-            Tags[17] = new Tag("log", TagType.Decimal, TagMethods.Logorithm);
+            Tags[17] = new Tag("log", TagType.Decimal, TagMethods.Logarithm);
             Tags[18] = new Tag("ln", TagType.Decimal, TagMethods.NaturalLog);
             Tags[19] = new Tag("median", TagType.Decimal, TagMethods.Median);
             Tags[20] = new Tag("mean", TagType.Decimal, TagMethods.Mean);
@@ -381,7 +381,7 @@ namespace Torralia.Automation
             Tags[43] = new Tag("spc", TagType.String, TagMethods.SyllableSpace);
             Tags[44] = new Tag("at", TagType.String, TagMethods.AllTimes);
             Tags[45] = new Tag("%", TagType.Decimal, TagMethods.Mod);
-            Tags[46] = new Tag("kleft", TagType.String, TagMethods.KTagKeft);
+            Tags[46] = new Tag("kleft", TagType.String, TagMethods.KTagLeft);
             Tags[47] = new Tag("kright", TagType.String, TagMethods.KTagRight);
             Tags[48] = new Tag("start", TagType.Integer, TagMethods.Start);
             Tags[49] = new Tag("floor", TagType.Decimal, TagMethods.Floor);
@@ -2398,7 +2398,7 @@ namespace Torralia.Automation
             /// Returns a k-tag covering all syllables before the current one, or an empty string
             /// when that total is 0.
             /// </summary>
-            public static string KTagKeft(string Tag)
+            public static string KTagLeft(string Tag)
             {
                 string[] s = Tag.SplitString(",", aSkip, psso);
                 if (s.Length == 0)
@@ -2407,7 +2407,7 @@ namespace Torralia.Automation
                     if (i > 0) return @"{\k" + cKaraLine.TotalTime(cSyllablePause - 1) + "}";
                     else return string.Empty;
                 }
-                else throw new km3Exception(46, Tag, "KTagKeft(string Tag)", Errors.NoOverloadParams(Tags[46].Name, s.Length));
+                else throw new km3Exception(46, Tag, "KTagLeft(string Tag)", Errors.NoOverloadParams(Tags[46].Name, s.Length));
             }
 
             /// <summary>
@@ -2447,7 +2447,7 @@ namespace Torralia.Automation
                 return PString.Replace(s[0], @"\h", " ").Length.ToString();
             }
 
-            public static string Logorithm(string Tag)
+            public static string Logarithm(string Tag)
             {
                 string[] s = Tag.SplitString(",", aSkip, psso);
                 if (s.Length == 1)
@@ -2455,19 +2455,19 @@ namespace Torralia.Automation
                     double a;
                     if (double.TryParse(ReadTags(s[0]), out a))
                     {
-                        if (a < 0) throw new km3Exception(17, Tag, "Logorithm(string Tag)", Errors.ArgumentOutOfRange);
+                        if (a < 0) throw new km3Exception(17, Tag, "Logarithm(string Tag)", Errors.ArgumentOutOfRange);
                         return Math.Log10(a).ToString();
                     }
-                    else throw new km3Exception(17, Tag, "Logorithm(string Tag)", Errors.ImplicitStringToDecimal);
+                    else throw new km3Exception(17, Tag, "Logarithm(string Tag)", Errors.ImplicitStringToDecimal);
                 }
                 else if (s.Length == 2)
                 {
                     double a, b;
-                    if (!double.TryParse(ReadTags(s[0]), out a) || !double.TryParse(ReadTags(s[1]), out b)) throw new km3Exception(17, Tag, "Logorithm(string Tag)", Errors.ImplicitStringToDecimal);
-                    if (a < 0 || b < 0) throw new km3Exception(17, Tag, "Logorithm(string Tag)", Errors.ArgumentOutOfRange);
+                    if (!double.TryParse(ReadTags(s[0]), out a) || !double.TryParse(ReadTags(s[1]), out b)) throw new km3Exception(17, Tag, "Logarithm(string Tag)", Errors.ImplicitStringToDecimal);
+                    if (a < 0 || b < 0) throw new km3Exception(17, Tag, "Logarithm(string Tag)", Errors.ArgumentOutOfRange);
                     return Math.Log(a, b).ToString();
                 }
-                else throw new km3Exception(17, Tag, "Logorithm(string Tag)", Errors.NoOverloadParams(Tags[17].Name, s.Length));
+                else throw new km3Exception(17, Tag, "Logarithm(string Tag)", Errors.NoOverloadParams(Tags[17].Name, s.Length));
             }
 
             /// <summary>
