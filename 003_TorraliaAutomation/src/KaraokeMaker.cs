@@ -1287,9 +1287,9 @@ namespace Torralia.Automation
                             else if (Tag.CharAt(l - 1) == ",") r += Tags[TagIndex].ProcessTag(Tag.Substring(l, i - l));
                             else
                             {
-                                string[] tageorpos = Tag.Substring(j, i - j).SplitString(",", 2, aSkip);
-                                if (tageorpos.Length == 1) throw new km3Exception(tageorpos[0], "", "ReadTags(string Tag)", Errors.InvalidTag);
-                                else throw new km3Exception(tageorpos[0], tageorpos[1], "ReadTags(string Tag)", Errors.InvalidTag);
+                                string[] tagAndParams = Tag.Substring(j, i - j).SplitString(",", 2, aSkip);
+                                if (tagAndParams.Length == 1) throw new km3Exception(tagAndParams[0], "", "ReadTags(string Tag)", Errors.InvalidTag);
+                                else throw new km3Exception(tagAndParams[0], tagAndParams[1], "ReadTags(string Tag)", Errors.InvalidTag);
                             }
                         }
                         else r += Tags[0].ProcessTag(Tag.Substring(j, i - j));
@@ -1357,8 +1357,8 @@ namespace Torralia.Automation
             int VariableIndex = FindVariableIndex(Tag, 0);
             if (VariableIndex >= 0)
             {
-                string[] tvmi = Tag.SplitString(".", 2, aSkip);
-                if (tvmi.Length == 1)
+                string[] members = Tag.SplitString(".", 2, aSkip);
+                if (members.Length == 1)
                 {
                     // Refresh mode 0 returns the stored value unchanged. Mode 1 recomputes the
                     // value before reading it. Mode 2 returns the current value and then
@@ -1376,34 +1376,34 @@ namespace Torralia.Automation
                         vVariables[VariableIndex].RefreshValue();
                     }
                 }
-                else if (tvmi.Length == 2) ProcessVariables(VariableIndex, tvmi[1]);
+                else if (members.Length == 2) ProcessVariables(VariableIndex, members[1]);
                 return true;
             }
 
             int ArrayIndex = FindArrayIndex(Tag, 0);
             if (ArrayIndex >= 0)
             {
-                string[] tamiptr = Tag.SplitString(".", 2, aSkip);
-                if (tamiptr.Length == 1)
+                string[] parts = Tag.SplitString(".", 2, aSkip);
+                if (parts.Length == 1)
                 {
                     // Array reads must look like "name,index". The index text is parsed as written
                     // and is not run through ReadTags here, so it must already be a literal
                     // integer.
-                    tamiptr = Tag.SplitString(",", aSkip, TorraliaStringSplitOptions.TrimWhiteSpace | TorraliaStringSplitOptions.RemoveEmptyEntires);
-                    if (tamiptr.Length == 2)
+                    parts = Tag.SplitString(",", aSkip, TorraliaStringSplitOptions.TrimWhiteSpace | TorraliaStringSplitOptions.RemoveEmptyEntires);
+                    if (parts.Length == 2)
                     {
                         int index;
-                        if (!int.TryParse(tamiptr[1], out index)) throw new km3Exception(vArrays[ArrayIndex].Name, tamiptr[1], 2, "IsTag(ref string Line, string Tag)", Errors.ImplicitStringToInteger);
+                        if (!int.TryParse(parts[1], out index)) throw new km3Exception(vArrays[ArrayIndex].Name, parts[1], 2, "IsTag(ref string Line, string Tag)", Errors.ImplicitStringToInteger);
                         // Indices are limited to 0..999, the same bound ProcessArray.set uses.
                         // Reading past the end grows the array.
-                        if (index < 0 || index > 999) throw new km3Exception(vArrays[ArrayIndex].Name, tamiptr[1], 2, "IsTag(ref string Line, string Tag)", Errors.IndexOutOfBounds);
+                        if (index < 0 || index > 999) throw new km3Exception(vArrays[ArrayIndex].Name, parts[1], 2, "IsTag(ref string Line, string Tag)", Errors.IndexOutOfBounds);
                         // The stored element is itself expanded on every read. An element can hold
                         // tags that yield different output each time.
                         Line += ReadTags(vArrays[ArrayIndex].GetValue(index));
                     }
-                    else throw new km3Exception(vArrays[ArrayIndex].Name, Tag.Substring(tamiptr[0].Length), "IsTag(ref string Line, string Tag)", Errors.WrongNumberOfIndices);
+                    else throw new km3Exception(vArrays[ArrayIndex].Name, Tag.Substring(parts[0].Length), "IsTag(ref string Line, string Tag)", Errors.WrongNumberOfIndices);
                 }
-                else if (tamiptr.Length == 2) ProcessArray(ArrayIndex, tamiptr[1]);
+                else if (parts.Length == 2) ProcessArray(ArrayIndex, parts[1]);
                 return true;
             }
             return false;
