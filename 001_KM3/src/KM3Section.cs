@@ -75,7 +75,7 @@ namespace KM3 {
 		}
 
 		public override object Clone() {
-			return (KM3Section)base.Clone();
+			return base.Clone();
 		}
 
 		public override string ToString() {
